@@ -1,0 +1,58 @@
+using System;
+using Daldatra.Agent.Ephemeral.Services;
+using Daldatra.Agent.Ephemeral.Resilience;
+using Daldatra.Agent.Ephemeral.Services.PowerShellExecutionHost;
+using Daldatra.Agent.Startup.Shared;
+using Daldatra.Shared.Configuration.InMemory;
+using Daldatra.Shared.DataContracts.Agent;
+using Daldatra.Shared.DataContracts.Agent.EphemeralRpc;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Options;
+using Polly;
+using Polly.Registry;
+using Daldatra.Agent.Configuration.Options;
+using Daldatra.Shared.Services;
+
+namespace Daldatra.Agent.Ephemeral;
+
+/// <summary>
+/// Wires up the ephemeral helper's services, options and resilience pipelines on the given builder.
+/// </summary>
+public static class HostApplicationBuilderExtensions
+{
+    public static IHostApplicationBuilder AddEphemeralServices(
+        this IHostApplicationBuilder appBuilder,
+        Uri? tormetixBackendBaseUrl = null)
+    {
+        appBuilder.AddSharedServices();
+        // The backend API client is registered only when a base URL is passed, so callers that
+        // never contact the backend can leave it null.
+        if (tormetixBackendBaseUrl != null) appBuilder.AddBackendApiClient(tormetixBackendBaseUrl);
+
+        // Feature options come from the "AgentFeatureOptions" in-memory section and pool options
+        // from the "PowerShellExecutionHostPool" configuration section.
+        appBuilder.AddInMemoryConfiguration<AgentFeatureOptions>(
+            configSectionName: "AgentFeatureOptions");
+        appBuilder.Services.Configure<PowerShellExecutionHostPoolOptions>(
+            appBuilder.Configuration.GetSection("PowerShellExecutionHostPool"));
+
+        // The pipeline names registered here are the keys AgentInstaller and the host pool look
+        // up, so renaming one means renaming it at the lookup too.
+        appBuilder.Services
+            .AddSingleton<IPowerShellScriptStore, PowerShellScriptStore>()
+            .AddTransient<IPowerShellExecutionHost, PowerShellExecutionHost>()
+            .AddTransient<IPowerShellScriptExecutor, PowerShellScriptExecutor>()
+            .AddTransient<IEphemeralRpcConnection, EphemeralRpcConnection>()
+            .AddSingleton<IAgentInstaller, AgentInstaller>()
+            .AddHostedService<IPowerShellExecutionHostPool, PowerShellExecutionHostPool>()
+            .AddTransient<IEphemeralAgentRPC, EphemeralAgentRPCHandler>()
+            .AddHostedService<IPowerShellExecutionService, PowerShellExecutionService>()
+            .AddResiliencePipeline("AgentInstallerFileCopyPolicy", AgentInstallerFileCopyPolicy.BuildPolicy)
+            .AddResiliencePipeline("AgentPowershellExecutionHostInitPolicy", AgentPowershellExecutionHostInitPolicy.BuildPolicy)
+            .AddResilienceEnricher();
+
+        return appBuilder;
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace Daldatra.Agent.Persistent.Exceptions;
+
+/// <summary>
+/// Invalid hardware serial number; alone among these four, marked with [Serializable].
+/// </summary>
+[Serializable]
+public class InvalidSerialNumberException : Exception
+{
+    public InvalidSerialNumberException()
+    {
+    }
+
+    public InvalidSerialNumberException(string message) : base(message)
+    {
+    }
+
+    public InvalidSerialNumberException(string message, Exception inner) : base(message, inner)
+    {
+    }
+}

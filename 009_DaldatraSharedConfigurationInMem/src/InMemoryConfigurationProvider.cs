@@ -1,0 +1,36 @@
+using Microsoft.Extensions.Configuration;
+using System.Threading;
+
+namespace Daldatra.Shared.Configuration.InMemory;
+
+/// <summary>
+/// Exposes the shared JSON tree as flat configuration keys and rebuilds them whenever the source
+/// reports a change.
+/// </summary>
+internal sealed class InMemoryConfigurationProvider : ConfigurationProvider, IDisposable
+{
+    private readonly InMemoryConfigurationSource _source;
+    private readonly Lock _updateLock = new();
+
+    public InMemoryConfigurationProvider(InMemoryConfigurationSource source)
+    {
+        _source = source;
+        _source.LoadData(Data);
+        source.SourceChanged += HandleSourceChanged;
+    }
+
+    public void Dispose()
+    {
+        _source.SourceChanged -= HandleSourceChanged;
+    }
+
+    private void HandleSourceChanged(object? sender, EventArgs e)
+    {
+        // Clearing and reloading under the lock keeps two overlapping changes from interleaving
+        // their keys in Data.
+        using var updateScope = _updateLock.EnterScope();
+        Data.Clear();
+        _source.LoadData(Data);
+        OnReload();
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace Daldatra.Agent.Shared;
+
+/// <summary>
+/// IsOpen is a separate flag carried alongside Key for the network.
+/// </summary>
+public abstract class ASetupWiFiNetworkAccess : ICommandModule
+{
+    public CommandModuleType Type => CommandModuleType.SET_WIFINETWORKCREDENTIALS;
+
+    public string SSID { get; set; }
+    public string Key { get; set; }
+    public bool IsOpen { get; set; }
+}
