@@ -25,7 +25,7 @@ public class Mutex<T>(T state)
         return new MutexGuard(this);
     }
 
-    public MutexGuard Lock(CancellationToken cancellationToken = default)
+    public MutexGuard Lock(CancellationToken cancellationToken)
     {
         // Cancellation throws OperationCanceledException without acquiring the lock.
         _semaphore.Wait(cancellationToken);

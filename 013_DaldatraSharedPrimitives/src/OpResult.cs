@@ -148,4 +148,79 @@ namespace Daldatra.Shared.Primitives
             }
         }
     }
+    /// <summary>
+    /// The outcome of an operation that returns no value: success, or a failure with an optional
+    /// exception and reason, stamped with its creation time in UTC.
+    /// </summary>
+    [DataContract]
+    public class OpResult
+    {
+        private readonly string _reason;
+
+        [SerializationConstructor]
+        [JsonConstructor]
+        public OpResult()
+        {
+        }
+
+        private OpResult(bool isSuccess, Exception exception, string reason)
+        {
+            IsSuccess = isSuccess;
+            Exception = exception;
+            _reason = reason;
+        }
+
+        [DataMember]
+        public DateTime DateCreatedUtc { get; private set; } = DateTime.UtcNow;
+
+        [IgnoreDataMember, JsonIgnore]
+        public Exception Exception { get; init; }
+
+        [IgnoreDataMember, JsonIgnore]
+        [MemberNotNullWhen(true, nameof(Exception))]
+        public bool HadException => Exception != null;
+
+        [DataMember]
+        public bool IsSuccess { get; init; }
+
+        /// <summary>
+        /// Same rule as <see cref="OpResult{T}.Reason"/>: the reason set on failure, the exception
+        /// message when none was set, or both joined.
+        /// </summary>
+        [DataMember]
+        public string Reason
+        {
+            get
+            {
+                if (string.IsNullOrWhiteSpace(_reason))
+                {
+                    return Exception?.Message ?? string.Empty;
+                }
+                else if (!string.IsNullOrWhiteSpace(Exception?.Message))
+                {
+                    return _reason + " | ExceptionMessage: " + Exception.Message;
+                }
+                else
+                {
+                    return _reason;
+                }
+            }
+        }
+
+        public static OpResult Ok() => new(true, null, null);
+
+        public static OpResult<T> Ok<T>(T value) => new(value);
+
+        public static OpResult Fail(string reason) => new(false, null, reason);
+
+        public static OpResult Fail(Exception exception) => new(false, exception, null);
+
+        public static OpResult Fail(Exception? exception, string reason) => new(false, exception, reason);
+
+        public static OpResult<T> Fail<T>(string reason) => new(reason);
+
+        public static OpResult<T> Fail<T>(Exception exception) => new(exception);
+
+        public static OpResult<T> Fail<T>(Exception? exception, string reason) => new(exception, reason);
+    }
 }

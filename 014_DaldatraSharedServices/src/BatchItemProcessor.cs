@@ -72,6 +72,18 @@ public abstract class BatchItemProcessor<TItem, TConfiguration> : EarlyStartupCr
     private readonly Channel<TItem> _itemChannel;
 
     /// <summary>
+    /// Without an options monitor, the defaults of a new <typeparamref name="TConfiguration"/>
+    /// apply.
+    /// </summary>
+    protected BatchItemProcessor(ILogger<BatchItemProcessor<TItem, TConfiguration>> logger, TimeProvider timeProvider, IOptionsMonitor<TConfiguration>? processorOptions = null) : base(logger)
+    {
+        _logger = logger;
+        _timeProvider = timeProvider;
+        _processorOptions = processorOptions;
+        _itemChannel = Channel.CreateUnbounded<TItem>(new UnboundedChannelOptions { SingleReader = true });
+    }
+
+    /// <summary>
     /// Exports a batch of data.
     /// </summary>
     /// <param name="items">

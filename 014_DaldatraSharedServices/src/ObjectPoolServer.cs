@@ -7,9 +7,30 @@ using Daldatra.Shared.Services.Startup;
 using Daldatra.Shared.Telemetry;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-
+using System.Collections.Concurrent;
+using System.Collections.Immutable;
+using Microsoft.Extensions.Hosting;
+using Nito.Disposables;
 namespace Daldatra.Shared.Services;
-public abstract partial class ObjectPoolServer<TObject, TRequest, TKey, TRentalState, TConfiguration>(ILogger<ObjectPoolServer<TObject, TRequest, TKey, TRentalState, TConfiguration>> logger, TimeProvider timeProvider, IOptionsMonitor<TConfiguration> optionsMonitor) : EarlyStartupCriticalService, IObjectPoolServer<TObject, TRequest>
+
+/// <summary>
+/// Disposing the rental gives the object back to the pool.
+/// </summary>
+public interface IObjectPoolRental<out TObject, out TRequest> : IAsyncDisposable
+{
+    TObject Object { get; }
+    TRequest Request { get; }
+}
+
+public interface IObjectPoolServer<TObject, TRequest> : IHostedService
+{
+    /// <summary>
+    /// Completes once an object is available for the request; the caller must dispose the rental.
+    /// </summary>
+    Task<IObjectPoolRental<TObject, TRequest>> BorrowAsync(TRequest request, CancellationToken token);
+}
+
+public abstract partial class ObjectPoolServer<TObject, TRequest, TKey, TRentalState, TConfiguration>(ILogger<ObjectPoolServer<TObject, TRequest, TKey, TRentalState, TConfiguration>> logger, TimeProvider timeProvider, IOptionsMonitor<TConfiguration> optionsMonitor) : EarlyStartupCriticalService(logger), IObjectPoolServer<TObject, TRequest>
     where TConfiguration : ObjectPoolOptions
 {
     /// <summary>
@@ -237,11 +258,13 @@ public abstract partial class ObjectPoolServer<TObject, TRequest, TKey, TRentalS
                 case StoppingMessage:
                     isStopping = true;
                     logger.LogInformation("Shutting down pool");
-                    // Waiters are failed but left in their queues. The shutdown pass later calls
-                    // TrySetCanceled, which then has no effect on them.
-                    foreach (var (taskCompletionSource, _) in stateByKey.SelectMany(it => it.Value.Waiters))
+                    // Waiters are failed and taken off their queues, so an entry created after
+                    // this point goes to the free stack and is destroyed, not handed to a dead
+                    // waiter that would never return it.
+                    foreach (var stoppingState in stateByKey.Values)
                     {
-                        taskCompletionSource.TrySetException(new ObjectDisposedException("Pool has shut down"));
+                        while (stoppingState.Waiters.TryDequeue(out var waiter))
+                            waiter.TaskCompletionSource.TrySetException(new ObjectDisposedException("Pool has shut down"));
                     }
                     break;
 
@@ -374,7 +397,7 @@ public abstract partial class ObjectPoolServer<TObject, TRequest, TKey, TRentalS
                 var creationFailureWindow = TimeSpan.FromSeconds(20);
                 // Keys are visited in random order, so that the global limit of 5 concurrent
                 // creations is not always used up by the same keys.
-                var queuedState = new Queue<KeyValuePair<TKey, PoolState>>(stateByKey.Shuffle());
+                var queuedState = new Queue<KeyValuePair<TKey, PoolState>>(EnumerableExtensions.Shuffle(stateByKey));
                 // The sum of outstanding creations is recomputed on each pass, so CreateNewEntry's
                 // increment counts toward the limit of 5 right away.
                 while (queuedState.TryDequeue(out var pair) && stateByKey.Sum(it => it.Value.OutstandingCreations) < 5)
@@ -593,6 +616,8 @@ public abstract partial class ObjectPoolServer<TObject, TRequest, TKey, TRentalS
 
     protected virtual Task<bool> OnReturnedAsync(TObject @object, TRentalState state, CancellationToken token) => Task.FromResult(true);
     protected virtual Task ResetObjectForReuseAsync(TObject @object, CancellationToken token) => Task.FromResult(true);
+
+    private interface ICoordinatorMessage;
 
     private readonly record struct EntryCreatorMessage(TKey Key);
     private readonly record struct EntryDestroyerMessage(TKey Key, TObject Object);

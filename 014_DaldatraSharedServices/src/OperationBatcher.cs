@@ -1,5 +1,7 @@
 using System.Collections.Concurrent;
+using System.Collections.Frozen;
 using System.Collections.Immutable;
+using System.Runtime.CompilerServices;
 using System.Threading.Channels;
 using Daldatra.Shared.Extensions;
 using Daldatra.Shared.Primitives;
@@ -7,8 +9,27 @@ using Daldatra.Shared.Primitives.Helpers;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Nito.Disposables;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Options;
 
 namespace Daldatra.Shared.Services;
+
+public interface IOperationBatcher<in TKey, TValue> where TKey : IEquatable<TKey>
+{
+	/// <summary>
+	/// Single-key lookup served through a batched resolver call.
+	/// </summary>
+	Task<TValue> GetAsync(TKey key, CancellationToken token = default);
+}
+
+/// <summary>
+/// Same shape as IOperationBatcher, kept as a separate type so strict registrations cannot be used
+/// in its place.
+/// </summary>
+public interface IStrictOperationBatcher<in TKey, TValue> where TKey : IEquatable<TKey>
+{
+	Task<TValue> GetAsync(TKey key, CancellationToken token = default);
+}
 
 public readonly struct BatchingRegistrationOptions
 {
@@ -41,7 +62,8 @@ internal sealed class OperationBatcher<TKey, TValue> : IOperationBatcher<TKey, T
 		_operationName = operationName;
 		_resolve = resolver;
 		_throwOnMissingKey = throwOnMissingKey;
-		_maxBatchSize = options.MaxBatchSize;
+		// A default(BatchingRegistrationOptions) carries 0, which falls back to the declared default.
+		_maxBatchSize = options.MaxBatchSize > 0 ? options.MaxBatchSize : new BatchingRegistrationOptions().MaxBatchSize;
 		_logger = logger;
 		// The runner starts here and consumes the queue for the whole lifetime of the batcher;
 		// LongRunning gives it its own thread, and Unwrap makes the stored task track the async
@@ -79,7 +101,8 @@ internal sealed class OperationBatcher<TKey, TValue> : IOperationBatcher<TKey, T
 		{
 			while (true)
 			{
-				var batch = await _queue.DequeueBatchAsync(_maxBatchSize);
+				// Not cancelled on dispose: the queue is drained to its end so every waiter is completed.
+				var batch = await _queue.DequeueBatchAsync(_maxBatchSize, CancellationToken.None);
 
 				// Several requests for the same key share one entry, so the resolver sees each key
 				// once, e.g. three waiters on key 5 produce one key and three completions.

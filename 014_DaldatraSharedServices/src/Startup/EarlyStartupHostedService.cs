@@ -1,4 +1,3 @@
-using Daldatra.Shared.Primitives.Extensions;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 

@@ -24,4 +24,5 @@ public enum ActivityType
     Database = 6,
     BackgroundService = 7,
     Integration = 8,
+    IgnorableBackgroundTask = 9,
 }

@@ -136,10 +136,10 @@ public static class Telemetry
     /// <param name="activityType">The activity type to set.</param>
     public static void SetActivityType(this Activity activity, ActivityType activityType)
     {
-        // Unknown is treated as "no information", so it never overwrites or adds a type tag.
+        // Unset is treated as "no information", so it never overwrites or adds a type tag.
         // AddTag appends instead of replacing, so calling this on an activity that already has a
         // type leaves both values on it.
-        if (activityType != ActivityType.Unknown)
+        if (activityType != ActivityType.Unset)
         {
             activity.AddTag("activity.type", activityType.ToString());
         }

@@ -20,7 +20,7 @@ namespace Daldatra.Shared.DataContracts.Signalr.AgentDtos
         /// </summary>
         [DataMember]
         [JsonConverter(typeof(SemanticVersionConverterStj))]
-        [Newtonsoft.Json.JsonConverter(typeof(SemanticVersionConverter))]
+        [Newtonsoft.Json.JsonConverter(typeof(Daldatra.Shared.JsonConverters.SemanticVersionConverter))]
         [MessagePackFormatter(typeof(SemanticVersionMsgPackFormatter))]
         public SemanticVersion? AgentVersion { get; set; }
 

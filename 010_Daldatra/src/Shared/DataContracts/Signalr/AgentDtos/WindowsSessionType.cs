@@ -1,0 +1,8 @@
+namespace Daldatra.Shared.DataContracts.Signalr.AgentDtos
+{
+    public enum WindowsSessionType
+    {
+        Console = 0,
+        RDP = 1,
+    }
+}
