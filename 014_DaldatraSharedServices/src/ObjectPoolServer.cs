@@ -108,9 +108,10 @@ public abstract partial class ObjectPoolServer<TObject, TRequest, TKey, TRentalS
         // Monotonically increasing version number to distinguish between entries created before and after an invalidation.
         var currentVersion = 0L;
 
-        // After stopping, the loop keeps running until every creation and rental has reported
-        // back. Objects still in flight then reach the destroyer before its channel is completed.
-        while (!isStopping || (stateByKey.Values.Any(it => it.OutstandingCreations > 0 || it.OutstandingRentals > 0)))
+        // After stopping, the loop keeps running until every creation, rental and reset has
+        // reported back. Objects still in flight then reach the destroyer before its channel is
+        // completed.
+        while (!isStopping || (stateByKey.Values.Any(it => it.OutstandingCreations > 0 || it.OutstandingRentals > 0 || it.OutstandingResets > 0)))
         {
             var incomingMessage = await _coordinatorChannel.Reader.ReadAsync();
             switch (incomingMessage)
@@ -210,6 +211,7 @@ public abstract partial class ObjectPoolServer<TObject, TRequest, TKey, TRentalS
                         else
                         {
                             logger.LogInformation("Rental returned after {DurationMs:N0}ms. Resetting for reuse.", borrowDuration.TotalMilliseconds);
+                            state4.OutstandingResets++;
                             _resetterChannel.Writer.TryWrite(new(key, @object, version));
                         }
                     }
@@ -229,6 +231,7 @@ public abstract partial class ObjectPoolServer<TObject, TRequest, TKey, TRentalS
 
                 case EntryResetForReuseMessage(var key, var @object, var version, var duration):
                     var state6 = GetPoolState(key);
+                    state6.OutstandingResets--;
                     using (BeginPoolScope(state6))
                     {
                         // An invalidation may have happened while the reset was running. The
@@ -249,6 +252,7 @@ public abstract partial class ObjectPoolServer<TObject, TRequest, TKey, TRentalS
 
                 case EntryResetForReuseFailedMessage(var key, var @object, var exception, var duration):
                     var state7 = GetPoolState(key);
+                    state7.OutstandingResets--;
                     using (BeginPoolScope(state7))
                         logger.LogError(exception, "Destroying entry after reset: reset failed after {DurationMs:N0}ms", duration.TotalMilliseconds);
 
@@ -357,7 +361,7 @@ public abstract partial class ObjectPoolServer<TObject, TRequest, TKey, TRentalS
 
                     // Keys with no activity at all are dropped. GetPoolState recreates them on
                     // demand, resetting their stats and failure history.
-                    foreach (var key in stateByKey.Where(it => it.Value is {OutstandingRentals: 0, OutstandingCreations: 0} && it.Value.Waiters.Count == 0 && it.Value.FreeEntries.Count == 0).Select(it => it.Key).ToList())
+                    foreach (var key in stateByKey.Where(it => it.Value is {OutstandingRentals: 0, OutstandingCreations: 0, OutstandingResets: 0} && it.Value.Waiters.Count == 0 && it.Value.FreeEntries.Count == 0).Select(it => it.Key).ToList())
                     {
                         stateByKey.Remove(key);
                     }
@@ -649,6 +653,7 @@ public abstract partial class ObjectPoolServer<TObject, TRequest, TKey, TRentalS
         public Stack<FreeEntry> FreeEntries { get; } = new();
         public int OutstandingRentals { get; set; } = 0;
         public int OutstandingCreations { get; set; } = 0;
+        public int OutstandingResets { get; set; } = 0;
         public Queue<DateTimeOffset> CreationScheduledTimes { get; } = new();
         public LinkedList<(DateTimeOffset Time, Exception Exception)> CreationFailureEvents { get; } = new();
     }
