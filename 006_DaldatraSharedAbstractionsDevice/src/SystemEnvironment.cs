@@ -10,7 +10,7 @@ namespace Daldatra.Shared.Abstractions.Device;
 /// </summary>
 public class SystemEnvironment : ISystemEnvironment
 {
-    public static SystemEnvironment Instance { get; } = new SystemEnvironment(new FileSystem());
+    public static SystemEnvironment Instance { get; } = new SystemEnvironment(new System.IO.Abstractions.FileSystem());
 
     private readonly IFileSystem _fileSystem;
 

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Security.Cryptography;
 using System.Text;
+using Daldatra.Shared.Abstractions.Device.Enums;
 using Daldatra.Shared.Abstractions.Device.FileSystem;
 using Daldatra.Shared.Primitives;
 using Microsoft.Extensions.Logging;
@@ -13,6 +14,7 @@ public class ProcessManager : IProcessManager
     private readonly IFileSystemEx _fileSystem;
     private readonly string _cmdBinaryPath;
     private readonly string _powershellBinaryPath;
+    private readonly bool _isWindows = SystemEnvironment.Instance.Platform == SystemPlatform.Windows;
 
     private static readonly string[] _powershellBaseArgs = { "-NoProfile", "-NonInteractive", "-ExecutionPolicy", "Unrestricted" };
 
@@ -21,8 +23,9 @@ public class ProcessManager : IProcessManager
         _logger = logger;
         _fileSystem = fileSystem;
 
-        _cmdBinaryPath = _fileSystem.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "System32\\cmd.exe");
-        _powershellBinaryPath = _fileSystem.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "System32\\WindowsPowerShell\\v1.0\\powershell.exe");
+        // Elsewhere than Windows, PowerShell is pwsh found on PATH and the shell is /bin/sh.
+        _cmdBinaryPath = _isWindows ? _fileSystem.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "System32\\cmd.exe") : "/bin/sh";
+        _powershellBinaryPath = _isWindows ? _fileSystem.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "System32\\WindowsPowerShell\\v1.0\\powershell.exe") : "pwsh";
     }
 
     /// <summary>
@@ -57,7 +60,7 @@ public class ProcessManager : IProcessManager
         }
 
         // run the script
-        var cmdline = $"{_cmdBinaryPath} /c {_powershellBinaryPath} -NoProfile -NonInteractive -ExecutionPolicy Unrestricted -File \"{targetScriptPath}\" {additionalArgs}";
+        var cmdline = $"{(_isWindows ? $"{_cmdBinaryPath} /c " : "")}{_powershellBinaryPath} -NoProfile -NonInteractive -ExecutionPolicy Unrestricted -File \"{targetScriptPath}\" {additionalArgs}";
         var runner = new ProcessRunner(_fileSystem) { RedirectStandardOutputAndErrorToSingleStream = true };
         try
         {
@@ -91,7 +94,8 @@ public class ProcessManager : IProcessManager
     }
 
     /// <summary>
-    /// Any language other than "PowerShell" is passed to cmd /c as one argument; additionalArgs are
+    /// Any language other than "PowerShell" is passed to cmd /c (/bin/sh -c elsewhere than Windows)
+    /// as one argument; additionalArgs are
     /// used only on the temp-file path.
     /// </summary>
     public async Task<string> RunScript(string script, CancellationToken token = default, string scriptLanguage = "PowerShell", string? tmpScriptDirOverride = null, params string[] additionalArgs)
@@ -114,7 +118,7 @@ public class ProcessManager : IProcessManager
                 }
             }
             default:
-                return (await RunProcessWithWin32(_cmdBinaryPath, ["/c", script], token)).Trim();
+                return (await RunProcessWithWin32(_cmdBinaryPath, [_isWindows ? "/c" : "-c", script], token)).Trim();
         }
     }
 

@@ -1,0 +1,6 @@
+namespace Daldatra.Shared.Abstractions.Device.Timers;
+
+public interface ITimerFactory
+{
+    IPeriodicTimer CreatePeriodicTimer(TimeSpan interval);
+}

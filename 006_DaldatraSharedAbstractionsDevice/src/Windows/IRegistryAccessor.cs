@@ -1,0 +1,12 @@
+using Microsoft.Win32;
+
+namespace Daldatra.Shared.Abstractions.Device.Windows;
+
+public interface IRegistryAccessor
+{
+    /// <summary>
+    /// HKEY_LOCAL_MACHINE in this process's view; the caller disposes it.
+    /// </summary>
+    IRegistryKey LocalMachine { get; }
+    IRegistryKey OpenBaseKey(RegistryHive hKey, RegistryView view);
+}

@@ -1,0 +1,5 @@
+namespace Daldatra.Shared.Abstractions.Device.Windows.Threading;
+
+public class GlobalMutexProvider : IGlobalMutexProvider
+{
+}

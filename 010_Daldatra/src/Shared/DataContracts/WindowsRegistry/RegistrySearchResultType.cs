@@ -1,0 +1,9 @@
+namespace Daldatra.Shared.DataContracts.WindowsRegistry
+{
+    public enum RegistrySearchResultType
+    {
+        KeyName = 0,
+        ValueName = 1,
+        ValueData = 2,
+    }
+}
