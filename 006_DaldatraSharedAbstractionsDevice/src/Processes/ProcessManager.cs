@@ -95,8 +95,7 @@ public class ProcessManager : IProcessManager
 
     /// <summary>
     /// Any language other than "PowerShell" is passed to cmd /c (/bin/sh -c elsewhere than Windows)
-    /// as one argument; additionalArgs are
-    /// used only on the temp-file path.
+    /// as one argument; additionalArgs are used only on the temp-file path.
     /// </summary>
     public async Task<string> RunScript(string script, CancellationToken token = default, string scriptLanguage = "PowerShell", string? tmpScriptDirOverride = null, params string[] additionalArgs)
     {

@@ -5,7 +5,7 @@ namespace Daldatra.Shared.Abstractions.Device.Windows;
 public interface IRegistryAccessor
 {
     /// <summary>
-    /// HKEY_LOCAL_MACHINE in this process's view; the caller disposes it.
+    /// HKEY_LOCAL_MACHINE in this process's view.
     /// </summary>
     IRegistryKey LocalMachine { get; }
     IRegistryKey OpenBaseKey(RegistryHive hKey, RegistryView view);
