@@ -1,0 +1,4 @@
+namespace Daldatra.Backend.Web.Common.Handlers.V1.ApplicationLock
+{
+    namespace GetCancellationRequestedApplicationLocksStream { public static class GetCancellationRequestedApplicationLocksStreamHandler { } }
+}

@@ -1,0 +1,12 @@
+namespace Daldatra.Backend.Web.Common.Handlers.V1.DynamicProviders
+{
+    namespace Create { public static class CreateLocalDynamicIntegrationTypeHandler { public const string RouteTemplate = "create-local-dynamic-integration-type"; } public static class CreateGlobalDynamicIntegrationTypeHandler { public const string RouteTemplate = "create-global-dynamic-integration-type"; } }
+    namespace Delete { public static class DeleteLocalDynamicIntegrationTypeHandler { public const string RouteTemplate = "delete-local-dynamic-integration-type"; } public static class DeleteGlobalDynamicIntegrationTypeHandler { public const string RouteTemplate = "delete-global-dynamic-integration-type"; } }
+    namespace Get { public static class GetLocalDynamicIntegrationTypeHandler { public const string RouteTemplate = "get-local-dynamic-integration-type"; } public static class GetGlobalDynamicIntegrationTypeHandler { public const string RouteTemplate = "get-global-dynamic-integration-type"; } }
+    namespace GetAll { public static class GetAllDynamicIntegrationTypesHandler { public const string RouteTemplate = "get-all-dynamic-integration-types"; } }
+    namespace Reload { public static class ReloadDynamicIntegrationTypesHandler { public const string RouteTemplate = "reload-dynamic-integration-types"; } public static class ReloadGlobalDynamicIntegrationTypeHandler { public const string RouteTemplate = "reload-global-dynamic-integration-type"; } public static class ReloadLocalDynamicIntegrationTypeHandler { public const string RouteTemplate = "reload-local-dynamic-integration-type"; } }
+    namespace SetupTestIntegration { public static class SetupTestIntegrationHandler { public const string RouteTemplate = "setup-test-integration"; } public static class RemoveTestIntegrationHandler { public const string RouteTemplate = "remove-test-integration"; } }
+    namespace TestIntegrationBindConfigurationForm { public static class BindDynamicProviderTypeWithTestIntegrationHandler { public const string RouteTemplate = "bind-dynamic-provider-type-with-test-integration"; } }
+    namespace TestIntegrationMethod { public static class TestIntegrationMethodHandler { } }
+    namespace Update { public static class UpdateLocalDynamicIntegrationTypeHandler { public const string RouteTemplate = "update-local-dynamic-integration-type"; } public static class UpdateGlobalDynamicIntegrationTypeHandler { public const string RouteTemplate = "update-global-dynamic-integration-type"; } }
+}
