@@ -4,6 +4,7 @@ using Daldatra.Agent.Persistent.Services;
 using Daldatra.Agent.Persistent.Services.Stubs;
 using Daldatra.Agent.Startup.Shared;
 using Daldatra.Shared.Configuration.InMemory;
+using Daldatra.Shared.Primitives;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -78,7 +79,7 @@ public static class IHostApplicationBuilderExtensions
             // over earlier sources for AgentHubEndpoint and DeviceId.
             appBuilder.Configuration.AddInMemoryCollection(new Dictionary<string, string>
             {
-                ["AgentHubEndpoint"] = $"{devOptions.AgentSignalrHubEndpoint}",
+                ["AgentHubEndpoint"] = $"{devOptions.AgentSignalrHubEndpoint ?? AppConstants.DevAgentSignalrHubEndpoint}",
                 ["DeviceId"] = devOptions.AgentDeviceId
             });
 

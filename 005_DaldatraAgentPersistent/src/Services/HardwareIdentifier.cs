@@ -33,7 +33,7 @@ internal class HardwareIdentifier : IHardwareIdentifier {
         _logger = logger;
     }
 
-    public Task<AgentDeviceDetails> GenerateDeviceDetails(Guid deviceId, string serialNumber, bool removeFromIotHub) {
+    public Task<AgentDeviceDetails> GenerateDeviceDetails(Guid deviceId, string? serialNumber, bool removeFromIotHub) {
         var agentVersion = _agentVersionProvider.GetAgentVersion();
         return Task.FromResult(new AgentDeviceDetails {
             AgentDeviceId = deviceId,

@@ -16,7 +16,7 @@ public interface ISystemDetailsProvider {
     string GetSerialNumber();
     string GetHardwareId();
     string GetMainboardId();
-    string GetTPMId();
+    string? GetTPMId();
     string GetBIOSId();
     string GetCPUId();
     string GetGPUId();

@@ -19,6 +19,8 @@ using System.Security.Principal;
 
 namespace Daldatra.Agent.Persistent.Services;
 
+using Shared = Daldatra.Shared;
+
 internal class PersistentAgentInstaller : IPersistentAgentInstaller
 {
     private readonly IElevationChecker _elevationChecker;
@@ -488,7 +490,7 @@ internal class PersistentAgentInstaller : IPersistentAgentInstaller
         using var waitHandle = _globalEventWaitProvider.GetSecuredWaitHandle(
             initialState: false,
             EventResetMode.ManualReset,
-            "Global\\Daldatra.Agent.Persistent.PersistentAgentConnected",
+            Constants.GlobalObjectNames.PersistentAgentConnected,
             out _);
 
         return await waitHandle.WaitAsync(TimeSpan.FromMinutes(5), cancellationToken);

@@ -8,6 +8,8 @@ using Microsoft.Extensions.Options;
 
 namespace Daldatra.Agent.Persistent.Services;
 
+using Shared = Daldatra.Shared;
+
 /// <summary>
 /// Checks for a newer agent build and hands it to its installer; each step returns early on the
 /// first reason not to update.

@@ -6,6 +6,8 @@ using Daldatra.Shared.Primitives.Helpers;
 
 namespace Daldatra.Agent.Persistent.Services
 {
+    using Shared = Daldatra.Shared;
+
     /// <summary>
     /// This class is responsible for connecting to the hubs on various realtime connections.
     /// </summary>
@@ -43,6 +45,8 @@ namespace Daldatra.Agent.Persistent.Services
         {
             try
             {
+                // Registers the device, or loads its saved registration, before connecting needs it.
+                await _deviceRegistrar.RegisterDevice(stoppingToken);
                 await ConnectToHub(stoppingToken);
             }
             catch (OperationCanceledException)

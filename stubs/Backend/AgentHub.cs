@@ -1,0 +1,49 @@
+using Daldatra.Shared.Constants;
+using Daldatra.Shared.DataContracts.Signalr.AgentDtos;
+using Daldatra.Shared.Primitives;
+using Microsoft.AspNetCore.SignalR;
+
+namespace Daldatra.BackendStandIn;
+
+/// <summary>
+/// The agent hub as the agent sees it: it creates the agent session for the device details it is
+/// given, and starts a pending remote-control session when the agent asks for one.
+/// </summary>
+public class AgentHub(BackendState state, IHubContext<AgentHub> hubContext, ILogger<AgentHub> logger) : Hub
+{
+    [HubMethodName(AgentHubMethods.CreateAgentSession)]
+    public AddAgentSessionResult CreateAgentSession(AgentDeviceDetails deviceDetails)
+    {
+        logger.LogInformation("Agent session requested on connection {ConnectionId} with device details: {DeviceDetails}", Context.ConnectionId, deviceDetails);
+        if (state.RekeyRequired.TryRemove(deviceDetails.AgentDeviceId, out _))
+        {
+            logger.LogInformation("Device {DeviceId} must rekey first.", deviceDetails.AgentDeviceId);
+            return new AddAgentSessionResult { ResultType = AddAgentSessionResultType.RekeyRequired };
+        }
+
+        state.Devices[deviceDetails.AgentDeviceId] = deviceDetails;
+        state.CurrentAgentConnectionId = Context.ConnectionId;
+        logger.LogInformation("Agent session created for device {DeviceId}.", deviceDetails.AgentDeviceId);
+        return new AddAgentSessionResult { ResultType = AddAgentSessionResultType.Success };
+    }
+
+    [HubMethodName(AgentHubMethods.CheckForPendingRemoteControlSessions)]
+    public void CheckForPendingRemoteControlSessions()
+    {
+        var pending = state.PendingRemoteControl;
+        state.PendingRemoteControl = null;
+        logger.LogInformation("Agent on {ConnectionId} checked for pending remote-control sessions: {Pending}", Context.ConnectionId, pending?.RemoteControlSessionId.ToString() ?? "none");
+        if (pending is null)
+        {
+            return;
+        }
+
+        // The agent's answer can only come once this call has returned, so it is awaited apart.
+        var connectionId = Context.ConnectionId;
+        _ = Task.Run(async () =>
+        {
+            var result = await hubContext.Clients.Client(connectionId).InvokeAsync<OpResult>(AgentHubMethods.StartRemoteControl, pending, CancellationToken.None);
+            logger.LogInformation("Pending remote-control session {SessionId} started: {IsSuccess} {Reason}", pending.RemoteControlSessionId, result.IsSuccess, result.Reason);
+        });
+    }
+}
