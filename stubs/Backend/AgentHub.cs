@@ -15,14 +15,16 @@ public class AgentHub(BackendState state, IHubContext<AgentHub> hubContext, ILog
     public AddAgentSessionResult CreateAgentSession(AgentDeviceDetails deviceDetails)
     {
         logger.LogInformation("Agent session requested on connection {ConnectionId} with device details: {DeviceDetails}", Context.ConnectionId, deviceDetails);
+        state.Devices[deviceDetails.AgentDeviceId] = deviceDetails;
         if (state.RekeyRequired.TryRemove(deviceDetails.AgentDeviceId, out _))
         {
             logger.LogInformation("Device {DeviceId} must rekey first.", deviceDetails.AgentDeviceId);
+            state.Sessions.Enqueue((Context.ConnectionId, AddAgentSessionResultType.RekeyRequired));
             return new AddAgentSessionResult { ResultType = AddAgentSessionResultType.RekeyRequired };
         }
 
-        state.Devices[deviceDetails.AgentDeviceId] = deviceDetails;
         state.CurrentAgentConnectionId = Context.ConnectionId;
+        state.Sessions.Enqueue((Context.ConnectionId, AddAgentSessionResultType.Success));
         logger.LogInformation("Agent session created for device {DeviceId}.", deviceDetails.AgentDeviceId);
         return new AddAgentSessionResult { ResultType = AddAgentSessionResultType.Success };
     }

@@ -127,8 +127,9 @@ public static class BackendStandIn
     /// </summary>
     private static void MapAgentBinary(WebApplication app)
     {
-        app.MapGet("/" + SolraNexMetadataRoutes.AgentHash, (HttpRequest request, IConfiguration configuration) =>
+        app.MapGet("/" + SolraNexMetadataRoutes.AgentHash, (HttpRequest request, IConfiguration configuration, BackendState state) =>
         {
+            Interlocked.Increment(ref state.AgentHashRequests);
             if (configuration["AgentBinary"] is not { } binary || !File.Exists(binary))
             {
                 return Results.NotFound();

@@ -22,6 +22,12 @@ public class BackendState
     /// <summary>Devices whose next agent session answers RekeyRequired.</summary>
     public ConcurrentDictionary<Guid, bool> RekeyRequired { get; } = new();
 
+    /// <summary>Agent session requests in order: the hub connection and the answer it got.</summary>
+    public ConcurrentQueue<(string ConnectionId, AddAgentSessionResultType Result)> Sessions { get; } = new();
+
+    /// <summary>How often an agent asked for the current agent build.</summary>
+    public int AgentHashRequests;
+
     /// <summary>Agent hub connection ID of the agent that last created its session.</summary>
     public string? CurrentAgentConnectionId { get; set; }
 

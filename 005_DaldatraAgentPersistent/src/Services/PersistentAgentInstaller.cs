@@ -177,6 +177,54 @@ internal class PersistentAgentInstaller : IPersistentAgentInstaller
         }
     }
 
+    public async Task Uninstall(CancellationToken cancellationToken)
+    {
+        _logger.LogInformation("Starting persistent agent uninstallation.");
+        if (!_elevationChecker.IsAdministrator)
+        {
+            _logger.LogWarning("The uninstaller is not running with elevated permissions. Aborting.");
+            return;
+        }
+
+        using (var agentService = _serviceController.GetServices().FirstOrDefault(x => x.ServiceName == PathHelpers.AgentServiceName))
+        {
+            if (agentService is not null && agentService.Status != ServiceControllerStatus.Stopped)
+            {
+                _logger.LogInformation("Stopping the agent service.");
+                agentService.Stop();
+                await agentService.WaitForStatusAsync(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30), cancellationToken);
+            }
+        }
+        StopAgentProcesses(cancellationToken);
+
+        using (var uninstallKey = _registryAccessor.LocalMachine.OpenSubKey(PathHelpers.UninstallRegistryKeyPath, true))
+        {
+            foreach (var subkeyName in uninstallKey?.GetSubKeyNames() ?? [])
+            {
+                using var subkey = uninstallKey!.OpenSubKey(subkeyName);
+                if (subkey?.GetValue("DisplayName") is string displayName && displayName.Contains(PathHelpers.AgentRegistryDisplayName))
+                {
+                    uninstallKey.DeleteSubKeyTree(subkeyName);
+                    _logger.LogInformation("Removed the uninstall entry '{Subkey}'.", subkeyName);
+                }
+            }
+        }
+
+        foreach (var exePath in new[] { PathHelpers.AgentExeInstallPath, PathHelpers.AgentExeInstallPathOld, PathHelpers.AgentExeBackupPath }.Where(_fileSystem.File.Exists))
+        {
+            try
+            {
+                _fileSystem.File.Delete(exePath);
+                _logger.LogInformation("Deleted '{ExePath}'.", exePath);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Failed to delete '{ExePath}'.", exePath);
+            }
+        }
+        _logger.LogInformation("Persistent agent uninstallation complete.");
+    }
+
     /// <summary>
     /// Hashes the EXE this process was started from, which is the build being installed, so a build
     /// that failed to install can be recorded. Errors are logged and swallowed so that recovery
