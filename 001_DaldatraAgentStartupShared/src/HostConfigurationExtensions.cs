@@ -111,8 +111,8 @@ public static class HostConfigurationExtensions
 				// first.
 				wt.File( new CompactJsonFormatter(),
 						build
-							? $"{loggingOptions.LogPath}\\Log.clef"
-							: $"{loggingOptions.LogPath}\\PSPipeHostLog.clef",
+							? Path.Combine( loggingOptions.LogPath, "Log.clef" )
+							: Path.Combine( loggingOptions.LogPath, "PSPipeHostLog.clef" ),
 						rollingInterval: RollingInterval.Day,
 						rollOnFileSizeLimit: true,
 						retainedFileCountLimit: 31,
@@ -124,10 +124,10 @@ public static class HostConfigurationExtensions
 			}, sinkMapCountLimit: 2 )
 			.CreateLogger();
 
-		// Serilog is added alongside the event log and console providers, so each message goes to
-		// all three.
+		// Serilog is added alongside the event log (Windows only) and console providers, so each
+		// message goes to all three.
 		builder.Logging.AddSerilog();
-		builder.Logging.AddEventLog( eventLogSettings =>
+		if( OperatingSystem.IsWindows() ) builder.Logging.AddEventLog( eventLogSettings =>
 		{
 			// Configure the name of this event source, as it will be displayed using a tool such as Event Viewer.
 			// This value defaults to .NET Runtime.
