@@ -124,6 +124,8 @@ namespace Daldatra.Shared.Primitives
                     return _reason;
                 }
             }
+            // Set by deserializers, so a reason survives the wire.
+            init => _reason = value;
         }
 
         /// <summary>
@@ -205,6 +207,8 @@ namespace Daldatra.Shared.Primitives
                     return _reason;
                 }
             }
+            // Set by deserializers, so a reason survives the wire.
+            init => _reason = value;
         }
 
         public static OpResult Ok() => new(true, null, null);
