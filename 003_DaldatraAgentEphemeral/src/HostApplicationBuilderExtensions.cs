@@ -34,7 +34,7 @@ public static class HostApplicationBuilderExtensions
         // Feature options come from the "AgentFeatureOptions" in-memory section and pool options
         // from the "PowerShellExecutionHostPool" configuration section.
         appBuilder.AddInMemoryConfiguration<AgentFeatureOptions>(
-            configSectionName: "AgentFeatureOptions");
+            configurationSectionKey: "AgentFeatureOptions");
         appBuilder.Services.Configure<PowerShellExecutionHostPoolOptions>(
             appBuilder.Configuration.GetSection("PowerShellExecutionHostPool"));
 

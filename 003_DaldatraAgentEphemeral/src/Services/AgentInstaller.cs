@@ -208,6 +208,44 @@ internal class AgentInstaller : IAgentInstaller
     }
 
     /// <summary>
+    /// Starts the running binary with "service install", which installs it as the agent service.
+    /// </summary>
+    public OpResult Install() => LaunchAgentBinary(Path.Combine(_ephemeralOptions.Value.TormetixScriptPath, _ephemeralExeName), "service install");
+
+    /// <summary>
+    /// Starts the installed binary with "service uninstall".
+    /// </summary>
+    public OpResult Uninstall()
+    {
+        var installedAgentPath = _fileSystem.File.Exists(_installPath) ? _installPath
+            : _fileSystem.File.Exists(_oldInstallPath) ? _oldInstallPath
+            : null;
+        if (installedAgentPath is null)
+            return OpResult.Fail("No Agent binary was found in expected installation directory.");
+        return LaunchAgentBinary(installedAgentPath, "service uninstall");
+    }
+
+    /// <summary>
+    /// Judged as the persistent agent's updater judges its installer: a process that has already
+    /// exited right after Start failed to launch.
+    /// </summary>
+    private OpResult LaunchAgentBinary(string binaryPath, string arguments)
+    {
+        try
+        {
+            _logger.LogInformation("Launching {BinaryPath} {Arguments}.", binaryPath, arguments);
+            var process = _processManager.Start(binaryPath, arguments);
+            return process.HasExited
+                ? OpResult.Fail($"'{binaryPath} {arguments}' exited right after it started.")
+                : OpResult.Ok();
+        }
+        catch (Exception ex)
+        {
+            return OpResult.Fail(ex, $"Failed to start '{binaryPath} {arguments}'.");
+        }
+    }
+
+    /// <summary>
     /// Finds the uninstall subkey whose DisplayName matches the agent and runs the operation on it;
     /// any exception becomes a failed result.
     /// </summary>

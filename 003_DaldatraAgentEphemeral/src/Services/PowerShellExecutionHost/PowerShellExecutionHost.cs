@@ -1,5 +1,7 @@
 using Daldatra.Shared.Abstractions.Device.Exceptions;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
+using Daldatra.Agent.Configuration.Options;
 using System.IO.Pipes;
 using Overby.Extensions.AsyncBinaryReaderWriter;
 using PSPipeHost.Client.Infrastructure;
@@ -9,7 +11,6 @@ using Serilog.Events;
 using Daldatra.Shared.Primitives;
 using System.Text;
 using Daldatra.Shared.Abstractions.Device.Processes;
-using Microsoft.VisualStudio.Threading;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
 using System.Threading.Channels;
@@ -24,7 +25,6 @@ public class PowerShellExecutionHost : IPowerShellExecutionHost, IAsyncDisposabl
     private readonly IPowerShellScriptStore _powershellScriptStore;
     private readonly IProcessManager _processManager;
     private readonly ILogger<PowerShellExecutionHost> _logger;
-    private readonly IPowerShellExecutionService _hostChannelService;
     private readonly string _scriptDir;
     private readonly string _instanceId;
     private readonly string _namedPipeId;
@@ -48,6 +48,21 @@ public class PowerShellExecutionHost : IPowerShellExecutionHost, IAsyncDisposabl
     public DateTime LastUsedAt { get; private set; } = DateTime.UtcNow;
     public DateTime LastOutputAt { get; private set; } = DateTime.MinValue;
 
+    public PowerShellExecutionHost(IPowerShellScriptStore powershellScriptStore, IProcessManager processManager, IOptionsMonitor<EphemeralAgentOptions> ephemeralOptions, ILogger<PowerShellExecutionHost> logger)
+    {
+        _powershellScriptStore = powershellScriptStore;
+        _processManager = processManager;
+        _logger = logger;
+        // Read when the host is made, as the options change per ephemeral session.
+        var options = ephemeralOptions.CurrentValue;
+        _scriptDir = options.TormetixScriptPath;
+        _instanceId = options.InstanceId;
+        // Short, as on Linux the pipe is a socket under /tmp with a ~100-character path limit.
+        _namedPipeId = $"psh-{Ulid.NewUlid()}";
+        _agentPID = (uint)Environment.ProcessId;
+        _cancellation = new CancellationTokenSource();
+        _pipeServer = new NamedPipeServerStream(_namedPipeId, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+    }
 
     public async Task<string> InitializeHostAsync(PowershellContext targetContext, CancellationToken token)
     {
@@ -309,7 +324,7 @@ public class PowerShellExecutionHost : IPowerShellExecutionHost, IAsyncDisposabl
 
             // An end marker is always written, carrying the count of chunks sent. For example,
             // three chunks indexed 0 to 2 give an end index of 3.
-            await outputChannel.WriteAsync(new PowershellHostOutputEnd(nextOutputIndex), _cancellation.Token);
+            outputChannel.TryWrite(new PowershellHostOutputEnd(nextOutputIndex));
             if (!outputChannel.TryComplete())
             {
                 _logger.LogWarning("Output channel TryComplete() failed. This is likely due to the channel being disposed or closed before script finished execution.");
@@ -452,7 +467,7 @@ public class PowerShellExecutionHost : IPowerShellExecutionHost, IAsyncDisposabl
 
                 // The pipe is disconnected and disposed only when a helper was launched, so a host
                 // that never got past launch leaves the pipe server alone.
-                _pipeServer.Disconnect();
+                if (_pipeServer.IsConnected) _pipeServer.Disconnect();
                 await _pipeServer.DisposeAsync();
                 _logger.LogWarning("PSPipeHost({PipeHostPID}) has been shutdown.", PipeHostPID);
             }
