@@ -90,6 +90,9 @@ public static class IHostApplicationBuilderExtensions
         {
             // Both files are optional so a fresh install with no config or registration yet still
             // starts; reloadOnChange lets edits to them reach monitored options without a restart.
+            // A file that does not parse, such as an empty registration.json, is left to the
+            // registrar and persistence, which report it, instead of failing the start.
+            appBuilder.Configuration.SetFileLoadExceptionHandler(context => context.Ignore = true);
             appBuilder.Configuration.AddJsonFile(PathHelpers.ConfigFilePath, optional: true, reloadOnChange: true);
             appBuilder.Configuration.AddJsonFile(PathHelpers.RegistrationFilePath, optional: true, reloadOnChange: true);
             svc.AddSingleton<IDeviceRegistrar, DeviceRegistrar>();

@@ -50,7 +50,7 @@ public class RegistrationTests : IDisposable
     [Theory]
     [InlineData("tampered key", "Backend Rejected registration")]
     [InlineData("no server", "Device Registration failed")]
-    [InlineData("empty file", "returned no content")]
+    [InlineData("empty file", "Error while getting registration parameters")]
     public async Task DeviceRegistrar_failures_keep_the_registration_file_and_write_no_configuration(string fault, string expectedLog)
     {
         await using var run = await AgentRun.StartBackendAsync();
@@ -59,13 +59,13 @@ public class RegistrationTests : IDisposable
             registration["agentInstallerKey"] = Convert.ToBase64String(org.whispersystems.curve25519.Curve25519.getInstance("best").generateKeyPair().getPrivateKey());
         if (fault == "no server")
             registration["agentInstallerBackendAddress"] = "http://127.0.0.1:1/";
-        await File.WriteAllTextAsync(PathHelpers.RegistrationFilePath, fault == "empty file" ? "null" : registration.ToJsonString());
+        await File.WriteAllTextAsync(PathHelpers.RegistrationFilePath, fault == "empty file" ? "" : registration.ToJsonString());
         var logger = new ListLogger();
         using var host = BuildInstallerHost(logger);
         using var cancellation = new CancellationTokenSource();
 
         var registering = ((IDeviceRegistrar)host.Services.GetRequiredService(typeof(IDeviceRegistrar))).RegisterDevice(cancellation.Token);
-        Assert.True(await Primitives.Helpers.WaitHelper.WaitForAsync(() => logger.Messages.Any(m => m.Contains(expectedLog)), TimeSpan.FromSeconds(30)));
+        Assert.True(await Daldatra.Shared.Primitives.Helpers.WaitHelper.WaitForAsync(() => logger.Messages.Any(m => m.Contains(expectedLog)), TimeSpan.FromSeconds(30)));
         await cancellation.CancelAsync();
 
         Assert.False((await registering).IsSuccess);

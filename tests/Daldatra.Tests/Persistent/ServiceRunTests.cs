@@ -26,7 +26,7 @@ public class ServiceRunTests
 
         Assert.True(await WaitHelper.WaitForAsync(() => run.Backend.CurrentAgentConnectionId is not null && run.Backend.AgentHashRequests > 0, TimeSpan.FromSeconds(30)));
         var hostedServices = run.Agent.GetServices<IHostedService>().Select(s => s.GetType().Name).ToList();
-        Assert.Subset(hostedServices.ToHashSet(), ["RealtimeConnectionManager", "EphemeralConnectionManager", "PersistentAgentUpdateScheduler", "PowerShellExecutionHostPool", "PowerShellExecutionService"]);
+        Assert.Subset(hostedServices.ToHashSet(), new HashSet<string> { "RealtimeConnectionManager", "EphemeralConnectionManager", "PersistentAgentUpdateScheduler", "PowerShellExecutionHostPool", "PowerShellExecutionService" });
         var device = run.Backend.Devices[deviceId];
         Assert.Contains("TPM:NO_TPM;", device.HardwareIdentifier);
         Assert.False(string.IsNullOrWhiteSpace(device.OperatingSystemName));
