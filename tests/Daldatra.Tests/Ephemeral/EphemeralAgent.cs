@@ -11,7 +11,7 @@ namespace Daldatra.Tests.Ephemeral;
 
 /// <summary>
 /// The ephemeral agent as the program starts it: shared configuration, AddEphemeralServices and
-/// EphemeralAgentOptions from its configuration section; scripts go to a temporary directory.
+/// EphemeralAgentOptions from its configuration section; scripts go to one temporary directory.
 /// </summary>
 internal static class EphemeralAgent
 {
@@ -25,7 +25,7 @@ internal static class EphemeralAgent
             ["EphemeralAgentOptions:SessionId"] = Guid.NewGuid().ToString(),
             ["EphemeralAgentOptions:AgentInstanceId"] = Ulid.NewUlid().ToString(),
             ["EphemeralAgentOptions:ProviderAgentId"] = "7",
-            ["EphemeralAgentOptions:TormetixScriptPath"] = Directory.CreateTempSubdirectory("daldatra-").FullName,
+            ["EphemeralAgentOptions:TormetixScriptPath"] = Path.Combine(Path.GetTempPath(), "daldatra-ephemeral-tests"),
         });
         builder.Services.Configure<EphemeralAgentOptions>(builder.Configuration.GetSection(EphemeralAgentOptions.SectionKey));
         builder.AddEphemeralServices();
