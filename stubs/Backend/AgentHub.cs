@@ -29,6 +29,27 @@ public class AgentHub(BackendState state, IHubContext<AgentHub> hubContext, ILog
         return new AddAgentSessionResult { ResultType = AddAgentSessionResultType.Success };
     }
 
+    [HubMethodName(AgentHubMethods.CreateEphemeralSession)]
+    public CreateEphemeralSessionResult CreateEphemeralSession()
+    {
+        if (state.IgnoreEphemeralSessions)
+        {
+            logger.LogInformation("Ephemeral session refused for good on connection {ConnectionId}.", Context.ConnectionId);
+            return new CreateEphemeralSessionResult { Status = CreateEphemeralSessionResultStatus.BackendIgnoring };
+        }
+        var request = Context.GetHttpContext()!.Request;
+        var sessionId = Guid.NewGuid();
+        logger.LogInformation("Ephemeral session {SessionId} created for connection {ConnectionId}.", sessionId, Context.ConnectionId);
+        return new CreateEphemeralSessionResult
+        {
+            Status = CreateEphemeralSessionResultStatus.Success,
+            BackendWebSocketAddress = new Uri($"{request.Scheme}://{request.Host}"),
+            SessionId = sessionId,
+            ProviderAgentId = 1,
+            TormetixScriptPath = "%HOME%/.daldatra/scripts",
+        };
+    }
+
     [HubMethodName(AgentHubMethods.CheckForPendingRemoteControlSessions)]
     public void CheckForPendingRemoteControlSessions()
     {

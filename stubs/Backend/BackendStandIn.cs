@@ -44,6 +44,7 @@ public static class BackendStandIn
         MapRegistration(app);
         MapAgentBinary(app);
         MapAgentControl(app);
+        EphemeralSessions.Map(app);
         return app;
     }
 

@@ -31,6 +31,12 @@ public class BackendState
     /// <summary>Agent hub connection ID of the agent that last created its session.</summary>
     public string? CurrentAgentConnectionId { get; set; }
 
+    /// <summary>Connection ID of the agent's current ephemeral session.</summary>
+    public string? CurrentEphemeralConnectionId { get; set; }
+
+    /// <summary>When set, the hub refuses ephemeral sessions for good (BackendIgnoring).</summary>
+    public bool IgnoreEphemeralSessions { get; set; }
+
     /// <summary>A remote-control session held for the agent's next pending-sessions check.</summary>
     public StartRemoteControlRequest? PendingRemoteControl { get; set; }
 

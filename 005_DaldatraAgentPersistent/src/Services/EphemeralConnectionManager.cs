@@ -115,9 +115,10 @@ public class EphemeralConnectionManager : BackgroundService {
             TormetixScriptPath = Environment.ExpandEnvironmentVariables(result.TormetixScriptPath),
             AgentAssemblyVersion = agentVersion
         });
-        // Resolved again for each session from the root provider. Whether each call gives a new
-        // instance depends on how it is registered.
-        var ephemeralRpcConnection = _serviceProvider.GetRequiredService<IEphemeralRpcConnection>();
+        // Each session's connection comes from a scope of its own, so ending the session disposes
+        // it instead of the root provider holding it until the process stops.
+        await using var sessionScope = _serviceProvider.CreateAsyncScope();
+        var ephemeralRpcConnection = sessionScope.ServiceProvider.GetRequiredService<IEphemeralRpcConnection>();
         await ephemeralRpcConnection.RunAsync(cancellationToken);
         return true;
     }

@@ -18,12 +18,14 @@ internal sealed class AgentRun : IAsyncDisposable
     private readonly WebApplication _backend;
     private readonly string _stateDirectory = Directory.CreateTempSubdirectory().FullName;
     private Task<int>? _agentRun;
+    private bool _backendStopped;
 
     private AgentRun(WebApplication backend) => _backend = backend;
 
     public BackendState Backend => _backend.Services.GetRequiredService<BackendState>();
     public string BackendUrl => _backend.Urls.First();
     public IServiceProvider Agent { get; private set; } = null!;
+    public Task<int> AgentExit => _agentRun!;
 
     public static async Task<AgentRun> StartBackendAsync()
     {
@@ -38,7 +40,7 @@ internal sealed class AgentRun : IAsyncDisposable
     /// </summary>
     public async Task StartAgentAsync(string[] args, Dictionary<string, string?> settings, Action<IServiceCollection>? configure = null)
     {
-        var builder = Host.CreateApplicationBuilder();
+        var builder = Host.CreateApplicationBuilder(args);
         builder.Configuration.AddInMemoryCollection(settings);
         builder.Services.AddSingleton<IRegistryAccessor>(new FileRegistry(Path.Combine(_stateDirectory, "registry.json")));
         builder.Services.AddSingleton<IGlobalSemaphoreProvider>(new FileGlobalSemaphoreProvider(_stateDirectory));
@@ -52,12 +54,21 @@ internal sealed class AgentRun : IAsyncDisposable
 
     public async ValueTask DisposeAsync()
     {
-        if (_agentRun is not null)
+        if (_agentRun is { IsCompleted: false })
         {
             Agent.GetRequiredService<IHostApplicationLifetime>().StopApplication();
             await _agentRun.WaitAsync(TimeSpan.FromSeconds(60));
         }
-        await _backend.DisposeAsync();
+        await StopBackendAsync();
+    }
+
+    public async Task StopBackendAsync()
+    {
+        if (!_backendStopped)
+        {
+            _backendStopped = true;
+            await _backend.DisposeAsync();
+        }
     }
 
     private sealed class Probe(IServiceProvider services, TaskCompletionSource<IServiceProvider> started) : IHostedService

@@ -1,6 +1,7 @@
 using System.IO.Abstractions.TestingHelpers;
 using System.Text.Json;
 using Daldatra.Agent.Persistent;
+using Daldatra.Agent.Persistent.Services;
 using Daldatra.Shared.DataContracts.DeviceRegistration;
 using Daldatra.Shared.DataContracts.Signalr.AgentDtos;
 using Daldatra.Shared.Primitives.Helpers;
@@ -17,12 +18,7 @@ public class ServiceRunTests
     {
         await using var run = await AgentRun.StartBackendAsync();
         var deviceId = Guid.NewGuid();
-        await run.StartAgentAsync(["service", "run"], new()
-        {
-            ["Developer:UseMockDeviceRegistrar"] = "true",
-            ["Developer:AgentDeviceId"] = deviceId.ToString(),
-            ["Developer:AgentSignalrHubEndpoint"] = run.BackendUrl + BackendStandIn.BackendStandIn.AgentHubRoute,
-        });
+        await run.StartAgentAsync(["service", "run"], DevSettings(run, deviceId, disableAgentUpdates: false));
 
         Assert.True(await WaitHelper.WaitForAsync(() => run.Backend.CurrentAgentConnectionId is not null && run.Backend.AgentHashRequests > 0, TimeSpan.FromSeconds(30)));
         var hostedServices = run.Agent.GetServices<IHostedService>().Select(s => s.GetType().Name).ToList();
@@ -30,6 +26,44 @@ public class ServiceRunTests
         var device = run.Backend.Devices[deviceId];
         Assert.Contains("TPM:NO_TPM;", device.HardwareIdentifier);
         Assert.False(string.IsNullOrWhiteSpace(device.OperatingSystemName));
+    }
+
+    [Fact]
+    public async Task The_backend_runs_a_script_in_the_ephemeral_session_the_hub_created()
+    {
+        await using var run = await AgentRun.StartBackendAsync();
+        await run.StartAgentAsync(["service", "run"], DevSettings(run));
+
+        Assert.Equal("Hello World\nSecond line\n", await RunScriptThroughBackend(run, "param($Name)\n\"Hello $Name\"\n'Second line'", "Name=World"));
+    }
+
+    [Fact]
+    public async Task BackendIgnoring_ends_the_ephemeral_session_loop()
+    {
+        await using var run = await AgentRun.StartBackendAsync();
+        run.Backend.IgnoreEphemeralSessions = true;
+        await run.StartAgentAsync(["service", "run"], DevSettings(run));
+
+        var manager = run.Agent.GetServices<IHostedService>().OfType<EphemeralConnectionManager>().Single();
+        await manager.ExecuteTask!.WaitAsync(TimeSpan.FromSeconds(30));
+        Assert.Null(run.Backend.CurrentEphemeralConnectionId);
+    }
+
+    [Fact]
+    public async Task EphemeralRun_serves_the_backend_with_its_options_from_the_command_line_until_the_session_ends()
+    {
+        await using var run = await AgentRun.StartBackendAsync();
+        await run.StartAgentAsync(["ephemeral", "--EphemeralAgentOptions:BackendAddress", run.BackendUrl], new()
+        {
+            ["EphemeralAgentOptions:SessionId"] = Guid.NewGuid().ToString(),
+            ["EphemeralAgentOptions:AgentInstanceId"] = "test",
+            ["EphemeralAgentOptions:ProviderAgentId"] = "1",
+            ["EphemeralAgentOptions:TormetixScriptPath"] = Path.Combine(Path.GetTempPath(), "daldatra-ephemeral-run"),
+        });
+
+        Assert.Equal("2\n", await RunScriptThroughBackend(run, "1 + 1"));
+        await run.StopBackendAsync();
+        Assert.Equal(0, await run.AgentExit.WaitAsync(TimeSpan.FromSeconds(30)));
     }
 
     [Fact]
@@ -61,6 +95,29 @@ public class ServiceRunTests
         var saved = JsonSerializer.Deserialize<RegistrationInformation>(fileSystem.File.ReadAllText(PathHelpers.ConfigFilePath))!;
         Assert.Equal(new Uri(hubEndpoint), saved.AgentHubEndpoint);
         Assert.Equal(("board-1", deviceId.ToString()), (saved.BoardSerialNumber, saved.DeviceId));
+    }
+
+    /// <summary>
+    /// Developer mode: the agent's own development registrar, with the stand-in's hub.
+    /// </summary>
+    private static Dictionary<string, string?> DevSettings(AgentRun run, Guid? deviceId = null, bool disableAgentUpdates = true) => new()
+    {
+        ["Developer:UseMockDeviceRegistrar"] = "true",
+        ["Developer:AgentDeviceId"] = (deviceId ?? Guid.NewGuid()).ToString(),
+        ["Developer:AgentSignalrHubEndpoint"] = run.BackendUrl + BackendStandIn.BackendStandIn.AgentHubRoute,
+        ["Developer:DisableAgentUpdates"] = disableAgentUpdates.ToString(),
+    };
+
+    /// <summary>
+    /// Waits for the agent's ephemeral session, then runs the script through the stand-in's
+    /// endpoint, which starts it, reads its output to the end and acknowledges it.
+    /// </summary>
+    private static async Task<string> RunScriptThroughBackend(AgentRun run, string script, string query = "")
+    {
+        Assert.True(await WaitHelper.WaitForAsync(() => run.Backend.CurrentEphemeralConnectionId is not null, TimeSpan.FromSeconds(30)));
+        using var client = new HttpClient();
+        using var response = await client.PostAsync($"{run.BackendUrl}/stand-in/ephemeral/scripts?{query}", new StringContent(script));
+        return await response.Content.ReadAsStringAsync();
     }
 }
 
