@@ -9,7 +9,7 @@ namespace Daldatra.BackendStandIn;
 /// The agent hub as the agent sees it: it creates the agent session for the device details it is
 /// given, and starts a pending remote-control session when the agent asks for one.
 /// </summary>
-public class AgentHub(BackendState state, IHubContext<AgentHub> hubContext, ILogger<AgentHub> logger) : Hub
+public class AgentHub(BackendState state, IHubContext<AgentHub> hubContext, IConfiguration configuration, ILogger<AgentHub> logger) : Hub
 {
     [HubMethodName(AgentHubMethods.CreateAgentSession)]
     public AddAgentSessionResult CreateAgentSession(AgentDeviceDetails deviceDetails)
@@ -21,6 +21,14 @@ public class AgentHub(BackendState state, IHubContext<AgentHub> hubContext, ILog
             logger.LogInformation("Device {DeviceId} must rekey first.", deviceDetails.AgentDeviceId);
             state.Sessions.Enqueue((Context.ConnectionId, AddAgentSessionResultType.RekeyRequired));
             return new AddAgentSessionResult { ResultType = AddAgentSessionResultType.RekeyRequired };
+        }
+
+        // With RefuseAgentSessions set, no agent gets a session, so a newly installed agent never
+        // signals that it connected.
+        if (configuration.GetValue<bool>("RefuseAgentSessions"))
+        {
+            logger.LogInformation("Agent session refused (RefuseAgentSessions).");
+            return new AddAgentSessionResult { ResultType = AddAgentSessionResultType.Failure, FailureReason = "Refused by the backend stand-in." };
         }
 
         state.CurrentAgentConnectionId = Context.ConnectionId;

@@ -9,6 +9,22 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
 var stateDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "DaldatraWindowsHost");
+// "host-service start|stop|status" does what the service control manager would do with the
+// installed agent service, for a person at the command line.
+if (args is ["host-service", var action])
+{
+    using var service = new AgentServiceController(stateDirectory).GetServices().SingleOrDefault();
+    if (service is null)
+    {
+        Console.Error.WriteLine("The agent service is not installed: no agent exe at " + Daldatra.Agent.Persistent.PathHelpers.AgentExeInstallPath);
+        return 1;
+    }
+    if (action == "start") service.Start();
+    if (action == "stop") service.Stop();
+    await service.WaitForStatusAsync(action == "stop" ? System.ServiceProcess.ServiceControllerStatus.Stopped : service.Status, TimeSpan.FromSeconds(30));
+    Console.WriteLine($"{service.ServiceName}: {service.Status}");
+    return 0;
+}
 var builder = Host.CreateApplicationBuilder(args);
 builder.Services.AddSingleton<IRegistryAccessor>(new FileRegistry(Path.Combine(stateDirectory, "registry.json")));
 builder.Services.AddSingleton<IServiceController>(new AgentServiceController(stateDirectory));

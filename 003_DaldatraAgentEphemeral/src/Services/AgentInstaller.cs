@@ -265,10 +265,10 @@ internal class AgentInstaller : IAgentInstaller
                 if (key?.GetValue("DisplayName") as string != _installationName) continue;
 
                 var regOpResult = registryOperationFunc(key);
-                // When the operation itself returns an OpResult, it is returned unchanged so its
-                // failure is not wrapped in a success.
-                if (typeof(T) == typeof(OpResult))
-                    return (OpResult<T>)(object)regOpResult!;
+                // When the operation itself returns a failed OpResult, that failure is passed on
+                // rather than wrapped in a success.
+                if (regOpResult is OpResult { IsSuccess: false } failedOperation)
+                    return OpResult.Fail<T>(failedOperation.Exception, failedOperation.Reason);
                 return OpResult.Ok(regOpResult);
             }
             return OpResult.Fail<T>($"Registry entry for {_installationName} not found in {_registrySoftwareKey}.");

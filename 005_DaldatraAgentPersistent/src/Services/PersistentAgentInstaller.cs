@@ -149,6 +149,8 @@ internal class PersistentAgentInstaller : IPersistentAgentInstaller
             if (!await WaitForGlobalConnectionEvent(cancellationToken))
             {
                 _logger.LogCritical("The new agent has not signaled successful startup.  Installation failed.");
+                // The silent new agent is stopped first; recovery leaves a running service alone.
+                await StopAgentService(cancellationToken);
                 await RecoverBackupExe(effectiveExePath, cancellationToken);
                 return;
             }

@@ -123,6 +123,10 @@ public class ProcessManager : IProcessManager
 
     public IProcess Start(string filename, string arguments)
     {
+        // Elsewhere than Windows a program runs only with its execute bit, which a downloaded file
+        // does not carry.
+        if (!_isWindows)
+            File.SetUnixFileMode(filename, File.GetUnixFileMode(filename) | UnixFileMode.UserExecute | UnixFileMode.GroupExecute | UnixFileMode.OtherExecute);
         return new ProcessWrapper(Process.Start(filename, arguments));
     }
     

@@ -1,0 +1,204 @@
+using System.IO.Abstractions;
+using System.IO.Abstractions.TestingHelpers;
+using System.Net;
+using System.Security.Cryptography;
+using System.ServiceProcess;
+using System.Text;
+using Daldatra.Agent.Configuration;
+using Daldatra.Agent.Http;
+using Daldatra.Agent.Persistent;
+using Daldatra.Agent.Persistent.Services;
+using Daldatra.Agent.Startup.Shared;
+using Daldatra.Shared.Abstractions.Device;
+using Daldatra.Shared.Abstractions.Device.Processes;
+using Daldatra.Shared.Abstractions.Device.Windows;
+using Daldatra.Shared.Abstractions.Device.Windows.Threading;
+using Daldatra.Shared.DataContracts.Agent;
+using Daldatra.WindowsHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+
+namespace Daldatra.Tests.Persistent;
+
+/// <summary>
+/// The updater, the installer and the failed-updates list as the installer wiring joins them, on a
+/// file system in memory, with doubles for the backend, the processes and the service.
+/// </summary>
+public class UpdateTests
+{
+    private readonly MockFileSystem _fileSystem = new();
+    private readonly ManualTime _time = new();
+    private readonly FakeProcesses _processes = new();
+    private readonly FakeService _service = new();
+    private readonly FakeBackend _backend = new();
+    private readonly string _startupExe = new SystemEnvironment(new MockFileSystem()).StartupExe;
+    private readonly IServiceProvider _services;
+
+    public UpdateTests()
+    {
+        var stateDirectory = Directory.CreateTempSubdirectory().FullName;
+        var builder = Host.CreateApplicationBuilder();
+        builder.AddSharedConfiguration(StartupMode.ServiceInstall);
+        builder.Services.AddSingleton<IFileSystem>(_fileSystem)
+            .AddSingleton<ISystemEnvironment>(new SystemEnvironment(_fileSystem))
+            .AddSingleton<TimeProvider>(_time)
+            .AddSingleton<IProcessManager>(_processes)
+            .AddSingleton<IServiceController>(_service)
+            .AddSingleton<IElevationChecker>(new Elevated())
+            .AddSingleton<IRegistryAccessor>(new FileRegistry(Path.Combine(stateDirectory, "registry.json")))
+            .AddSingleton<IGlobalSemaphoreProvider>(new LocalSemaphores())
+            .AddSingleton<IGlobalEventWaitProvider>(new FileGlobalEventWaitProvider(stateDirectory))
+            .AddSingleton<IHttpClientFactory>(_backend)
+            .AddSingleton<IBackendApi>(_backend);
+        builder.AddInstallerServices();
+        _services = builder.Build().Services;
+    }
+
+    [Fact]
+    public async Task Updater_launches_the_installer_only_for_a_new_verified_build_that_has_not_failed_lately()
+    {
+        _fileSystem.AddFile(_startupExe, new MockFileData("build 1"));
+        _fileSystem.AddDirectory(Path.GetTempPath());
+        var updater = ActivatorUtilities.CreateInstance<PersistentAgentUpdater>(_services);
+        var failedUpdates = _services.GetRequiredService<IFailedUpdatesManager>();
+
+        _backend.Serve("build 1");
+        await updater.EnsureLatestVersion(default);
+        Assert.Empty(_processes.Started);
+
+        _backend.Serve("build 2", downloadedContent: "tampered");
+        await updater.EnsureLatestVersion(default);
+        Assert.Empty(_processes.Started);
+        Assert.Equal(1, _backend.Downloads);
+        Assert.False(_fileSystem.File.Exists(PathHelpers.AgentExeTempPath));
+
+        _backend.Serve("build 2");
+        await failedUpdates.MarkUpdateAsFailed(Hash("build 2"), default);
+        await updater.EnsureLatestVersion(default);
+        Assert.Equal(1, _backend.Downloads);
+
+        _time.Now += TimeSpan.FromHours(5);
+        await updater.EnsureLatestVersion(default);
+        Assert.Equal((PathHelpers.AgentExeTempPath, "service install"), Assert.Single(_processes.Started));
+        Assert.Equal("build 2", _fileSystem.File.ReadAllText(PathHelpers.AgentExeTempPath));
+    }
+
+    [Fact]
+    public async Task FailedUpdatesManager_skips_a_hash_for_five_hours_after_it_failed()
+    {
+        var failedUpdates = _services.GetRequiredService<IFailedUpdatesManager>();
+        await failedUpdates.MarkUpdateAsFailed("AA", default);
+
+        _time.Now += TimeSpan.FromHours(5) - TimeSpan.FromSeconds(1);
+        Assert.False(await failedUpdates.ShouldInstallUpdate("AA", default));
+        Assert.True(await failedUpdates.ShouldInstallUpdate("BB", default));
+        _time.Now += TimeSpan.FromSeconds(1);
+        Assert.True(await failedUpdates.ShouldInstallUpdate("AA", default));
+    }
+
+    [Fact]
+    public async Task Installer_puts_the_previous_exe_back_and_marks_the_build_failed_when_the_new_one_does_not_start()
+    {
+        _fileSystem.AddFile(_startupExe, new MockFileData("build 2"));
+        _fileSystem.AddFile(PathHelpers.AgentExeInstallPath, new MockFileData("build 1"));
+        _fileSystem.AddFile(PathHelpers.ConfigFilePath, new MockFileData("{}"));
+        _service.FailNextStart = true;
+
+        await _services.GetRequiredService<IPersistentAgentInstaller>().Install(default);
+
+        Assert.Equal("build 1", _fileSystem.File.ReadAllText(PathHelpers.AgentExeInstallPath));
+        Assert.False(_fileSystem.File.Exists(PathHelpers.AgentExeBackupPath));
+        Assert.Equal(ServiceControllerStatus.Running, _service.Status);
+        Assert.False(await _services.GetRequiredService<IFailedUpdatesManager>().ShouldInstallUpdate(Hash("build 2"), default));
+    }
+
+    private static string Hash(string content) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(content)));
+
+    private sealed class ManualTime : TimeProvider
+    {
+        public DateTimeOffset Now { get; set; } = DateTimeOffset.UtcNow;
+        public override DateTimeOffset GetUtcNow() => Now;
+    }
+
+    private sealed class LocalSemaphores : IGlobalSemaphoreProvider
+    {
+        public Semaphore GetSecuredSemaphore(string name, int initialCount, int maximumCount, out bool createdNew)
+        {
+            createdNew = true;
+            return new Semaphore(initialCount, maximumCount);
+        }
+    }
+
+    private sealed class Elevated : IElevationChecker
+    {
+        public bool IsAdministrator => true;
+    }
+
+    /// <summary>
+    /// Answers the agent-hash call with the hash of one build, and its download with that build or
+    /// other bytes.
+    /// </summary>
+    private sealed class FakeBackend : HttpMessageHandler, IBackendApi, IHttpClientFactory
+    {
+        private string _build = "", _downloaded = "";
+        public int Downloads { get; private set; }
+
+        public void Serve(string build, string? downloadedContent = null) => (_build, _downloaded) = (build, downloadedContent ?? build);
+
+        public Task<GetAgentSha256HashResponse> GetAgentSha256Hash(CancellationToken cancellationToken) =>
+            Task.FromResult(new GetAgentSha256HashResponse { AgentSha256Hash = Hash(_build), DownloadUrl = "http://backend.test/agent" });
+
+        public HttpClient CreateClient(string name) => new(this);
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            Downloads++;
+            return Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(_downloaded) });
+        }
+    }
+
+    private sealed class FakeProcesses : IProcessManager
+    {
+        public List<(string, string)> Started { get; } = [];
+
+        public IProcess Start(string filename, string arguments)
+        {
+            Started.Add((filename, arguments));
+            return new ProcessWrapper(System.Diagnostics.Process.GetCurrentProcess());
+        }
+
+        public IProcess GetCurrentProcess() => new ProcessWrapper(System.Diagnostics.Process.GetCurrentProcess());
+        public IProcess[] GetProcessesByName(string processName) => [];
+        public Task<ProcessRunner> EnsureScriptExistsAndValidatedThenExecute(PowershellContext desiredContext, PowershellScript script, string scriptDir, string? additionalArgs = null) => throw new NotSupportedException();
+        public Task<string> RunScript(string script, CancellationToken token = default, string scriptLanguage = "PowerShell", string? tmpScriptDirOverride = null, params string[] additionalArgs) => throw new NotSupportedException();
+    }
+
+    /// <summary>
+    /// The agent service; when told to, its next start fails as a broken build's would.
+    /// </summary>
+    private sealed class FakeService : IServiceController, IService
+    {
+        public bool FailNextStart { get; set; }
+        public string ServiceName => PathHelpers.AgentServiceName;
+        public ServiceControllerStatus Status { get; private set; } = ServiceControllerStatus.Running;
+        public IService[] GetServices() => [this];
+        public void Stop() => Status = ServiceControllerStatus.Stopped;
+
+        public void Start()
+        {
+            if (FailNextStart)
+            {
+                FailNextStart = false;
+                throw new InvalidOperationException("The service did not start.");
+            }
+            Status = ServiceControllerStatus.Running;
+        }
+
+        public Task WaitForStatusAsync(ServiceControllerStatus desiredStatus, TimeSpan timeout, CancellationToken cancellationToken = default) =>
+            Status == desiredStatus ? Task.CompletedTask : throw new System.ServiceProcess.TimeoutException();
+
+        public void Dispose()
+        {
+        }
+    }
+}
