@@ -137,7 +137,7 @@ public class ProcessManager : IProcessManager
         {
             var pid = runner.Start(program, false, args);
             _logger.LogDebug("Process spawned via Win32API ({ProcId}) - Program: {Program} - Arguments: {Args}", pid, program, args);
-            // Polls every 100 ms; cancellation stops the wait without killing the process.
+            // Polls every 100 ms; cancellation stops the wait, and the process is ended below.
             while (!token.IsCancellationRequested && !runner.HasExited)
             {
                 await Task.Delay(TimeSpan.FromMilliseconds(100), token);
@@ -147,8 +147,14 @@ public class ProcessManager : IProcessManager
         }
         catch (Exception ex)
         {
-            // Failures are logged and whatever output exists is returned instead of rethrown.
-            var stdOutput = await runner.OpenStandardOutputReader().ReadToEndAsync(token);
+            // Failures are logged and whatever output exists is returned instead of rethrown. A
+            // process cut off by cancellation is ended first, so its output can be read to the end.
+            if (!runner.HasExited)
+            {
+                using var process = Process.GetProcessById((int)runner.ProcessId);
+                process.Kill(entireProcessTree: true);
+            }
+            var stdOutput = await runner.OpenStandardOutputReader().ReadToEndAsync(CancellationToken.None);
             _logger.LogError(ex, "An error occurred while trying to run {Program} {Args} => {Output}", program, args, stdOutput);
             return stdOutput;
         }

@@ -67,6 +67,26 @@ public class ServiceRunTests
     }
 
     [Fact]
+    public async Task The_hub_runs_scripts_and_remote_control_on_the_agent_and_the_agent_starts_a_pending_session()
+    {
+        await using var run = await AgentRun.StartBackendAsync();
+        using var client = new HttpClient { BaseAddress = new Uri(run.BackendUrl) };
+        await client.PostAsync("/stand-in/pending-remote-control", null);
+        await run.StartAgentAsync(["service", "run"], DevSettings(run));
+        Assert.True(await WaitHelper.WaitForAsync(() => run.Backend.CurrentAgentConnectionId is not null && run.Backend.PendingRemoteControl is null, TimeSpan.FromSeconds(30)));
+
+        async Task<string> Post(string path, string body = "") => await (await client.PostAsync(path, new StringContent(body))).Content.ReadAsStringAsync();
+        Assert.Equal("PowerShell 2", await Post("/stand-in/agent/run-script?language=PowerShell", "\"PowerShell $(1 + 1)\""));
+        Assert.Equal("shell 5", await Post("/stand-in/agent/run-script?language=Shell", "echo shell $((2 + 3))"));
+        var started = DateTime.UtcNow;
+        Assert.Equal("started", await Post("/stand-in/agent/run-script?language=Shell&timeoutSeconds=2", "echo started; sleep 30; echo finished"));
+        Assert.InRange(DateTime.UtcNow - started, TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(20));
+        // The launcher needs Windows to start the client; here it answers its failure result.
+        Assert.Contains("Windows Principal functionality is not supported", await Post("/stand-in/agent/remote-control"));
+        Assert.Contains("Windows Principal functionality is not supported", await Post("/stand-in/agent/restart-remote-control?viewers=a,b"));
+    }
+
+    [Fact]
     public async Task RekeyRequired_rekeys_saves_the_new_registration_and_connects_again()
     {
         await using var run = await AgentRun.StartBackendAsync();
