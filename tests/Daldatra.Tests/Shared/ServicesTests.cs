@@ -115,6 +115,7 @@ public class ServicesTests
     {
         public int Created;
         public int Destroyed;
+        public int Resets;
         protected override string DeriveKey(string request) => request;
         protected override async Task<object> CreateObjectAsync(string key, CancellationToken token)
         {
@@ -128,6 +129,7 @@ public class ServicesTests
             return Task.CompletedTask;
         }
         protected override Task<object> OnBorrowingAsync(string request, object @object, CancellationToken token) => Task.FromResult(@object);
+        protected override Task ResetObjectForReuseAsync(object @object, CancellationToken token) => Task.FromResult(Interlocked.Increment(ref Resets));
     }
 
     [Fact]
@@ -137,11 +139,13 @@ public class ServicesTests
         await pool.StartingAsync(default);
 
         var first = await pool.BorrowAsync("a", default);
-        var entry = first.Object;
         await first.DisposeAsync();
-        await Task.Delay(200);
+        // Besides the returned entry the pool keeps one more free as headroom; once both are free,
+        // the next borrow takes one of them and creates nothing.
+        Assert.True(await WaitHelper.WaitForAsync(() => pool.Resets == 1 && pool.Created == 2, TimeSpan.FromSeconds(10)));
+        await Task.Delay(100);
         await using (var second = await pool.BorrowAsync("a", default))
-            Assert.Same(entry, second.Object);
+            Assert.Equal(2, pool.Created);
 
         await pool.StopAsync(default);
         Assert.True(pool.ExecuteTask.IsCompleted);
