@@ -68,15 +68,29 @@ public sealed class FileRegistry(string filePath) : IRegistryAccessor
         public RegistryValueKind GetValueKind(string? name) =>
             Read(node => node.Values.TryGetValue(name ?? "", out var value) ? value.Kind : throw new IOException("The specified registry value does not exist."));
 
-        public void SetValue(string? name, object value, RegistryValueKind valueKind = RegistryValueKind.Unknown) =>
-            Write(node => node.Values[name ?? ""] = new StoredValue(valueKind != RegistryValueKind.Unknown ? valueKind : value switch
+        /// <summary>
+        /// The data is converted to its kind's type, so data that does not fit its kind throws.
+        /// </summary>
+        public void SetValue(string? name, object value, RegistryValueKind valueKind = RegistryValueKind.Unknown)
+        {
+            var kind = valueKind != RegistryValueKind.Unknown ? valueKind : value switch
             {
                 int => RegistryValueKind.DWord,
                 long => RegistryValueKind.QWord,
                 byte[] => RegistryValueKind.Binary,
                 string[] => RegistryValueKind.MultiString,
                 _ => RegistryValueKind.String,
-            }, JsonSerializer.SerializeToElement(value is string or int or long or byte[] or string[] ? value : value.ToString())));
+            };
+            object data = kind switch
+            {
+                RegistryValueKind.DWord => Convert.ToInt32(value),
+                RegistryValueKind.QWord => Convert.ToInt64(value),
+                RegistryValueKind.Binary => (byte[])value,
+                RegistryValueKind.MultiString => (string[])value,
+                _ => value.ToString()!,
+            };
+            Write(node => node.Values[name ?? ""] = new StoredValue(kind, JsonSerializer.SerializeToElement(data)));
+        }
 
         public void DeleteValue(string name, bool throwOnMissingValue = true) => Write(node =>
             node.Values.Remove(name) || !throwOnMissingValue ? 0 : throw new ArgumentException("No value exists with that name."));

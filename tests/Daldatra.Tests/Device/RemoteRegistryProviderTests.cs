@@ -11,7 +11,7 @@ public class RemoteRegistryProviderTests
     private const string Acme = @"HKEY_LOCAL_MACHINE\SOFTWARE\Acme";
     private const RegistryViewDto View = RegistryViewDto.Registry64;
 
-    private readonly FakeRegistry _registry = new();
+    private readonly Daldatra.WindowsHost.FileRegistry _registry = new(Path.Combine(Directory.CreateTempSubdirectory().FullName, "registry.json"));
     private readonly RemoteRegistryProvider _provider;
 
     public RemoteRegistryProviderTests()
@@ -47,13 +47,8 @@ public class RemoteRegistryProviderTests
     }
 
     [Fact]
-    public void GetValues_FillsTheMemberOfEachKind_AndSkipsDataThatDoesNotFitItsKind()
+    public void GetValues_FillsTheMemberOfEachKind()
     {
-        using (var acme = _registry.LocalMachine.OpenSubKey(@"SOFTWARE\Acme", true)!)
-        {
-            acme.SetValue("Odd", "not a number", RegistryValueKind.DWord);
-        }
-
         var values = _provider.GetValues(View, Acme).ToDictionary(v => v.ValueName);
 
         Assert.Equal(6, values.Count);
