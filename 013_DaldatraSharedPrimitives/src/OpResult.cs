@@ -192,21 +192,7 @@ namespace Daldatra.Shared.Primitives
         [DataMember]
         public string Reason
         {
-            get
-            {
-                if (string.IsNullOrWhiteSpace(_reason))
-                {
-                    return Exception?.Message ?? string.Empty;
-                }
-                else if (!string.IsNullOrWhiteSpace(Exception?.Message))
-                {
-                    return _reason + " | ExceptionMessage: " + Exception.Message;
-                }
-                else
-                {
-                    return _reason;
-                }
-            }
+            get => new OpResult<object?>(Exception, _reason).Reason;
             // Set by deserializers, so a reason survives the wire.
             init => _reason = value;
         }

@@ -64,17 +64,23 @@ public sealed class AgentServiceController(string stateDirectory) : IServiceCont
         {
         }
 
-        private Process? RunningProcess()
+        private Process? RunningProcess() => LiveProcess(PidFile);
+    }
+
+    /// <summary>
+    /// The live process whose id the file holds, or null when the file is missing or that
+    /// process has ended.
+    /// </summary>
+    internal static Process? LiveProcess(string pidFile)
+    {
+        try
         {
-            try
-            {
-                var process = Process.GetProcessById(int.Parse(File.ReadAllText(PidFile)));
-                return process.HasExited ? null : process;
-            }
-            catch (Exception ex) when (ex is IOException or FormatException or ArgumentException or InvalidOperationException)
-            {
-                return null;
-            }
+            var process = Process.GetProcessById(int.Parse(File.ReadAllText(pidFile)));
+            return process.HasExited ? null : process;
+        }
+        catch (Exception ex) when (ex is IOException or FormatException or ArgumentException or InvalidOperationException)
+        {
+            return null;
         }
     }
 }

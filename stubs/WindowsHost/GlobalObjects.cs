@@ -59,15 +59,8 @@ public sealed class FileGlobalEventWaitProvider(string stateDirectory) : IGlobal
     /// </summary>
     private static int? SetterOf(string marker)
     {
-        try
-        {
-            using var process = System.Diagnostics.Process.GetProcessById(int.Parse(File.ReadAllText(marker)));
-            return process.HasExited ? null : process.Id;
-        }
-        catch (Exception ex) when (ex is IOException or FormatException or ArgumentException or InvalidOperationException)
-        {
-            return null;
-        }
+        using var process = AgentServiceController.LiveProcess(marker);
+        return process?.Id;
     }
 }
 
