@@ -46,6 +46,10 @@ public class PowerShellExecutionTests : IAsyncLifetime
         Assert.IsType<PowershellHostOutputEnd>(output[4]);
         Assert.True((await Executions.AcknowledgeCompletedScriptExecution(id)).IsSuccess);
 
+        // The pool gets the host back once it is idle; a borrow before that could be served by a
+        // host made for it instead.
+        var pool = _agent.Services.GetRequiredService<IPowerShellExecutionHostPool>();
+        await EphemeralAgent.Eventually(() => Task.FromResult(pool.Hosts.All(host => host.PipeHostPID != 0 && !host.IsRunningPowershell)));
         var warmHosts = HostPids;
         var (_, second) = await RunAsync("$PID");
 
