@@ -40,7 +40,7 @@ public class AgentHub(BackendState state, IHubContext<AgentHub> hubContext, ICon
     [HubMethodName(AgentHubMethods.CreateEphemeralSession)]
     public CreateEphemeralSessionResult CreateEphemeralSession()
     {
-        if (state.IgnoreEphemeralSessions)
+        if (state.IgnoreEphemeralSessions || configuration.GetValue<bool>("IgnoreEphemeralSessions"))
         {
             logger.LogInformation("Ephemeral session refused for good on connection {ConnectionId}.", Context.ConnectionId);
             return new CreateEphemeralSessionResult { Status = CreateEphemeralSessionResultStatus.BackendIgnoring };

@@ -171,6 +171,11 @@ public static class BackendStandIn
             };
             return Answer(await hub.Clients.Client(state.CurrentAgentConnectionId!).InvokeAsync<OpResult>(AgentHubMethods.RestartRemoteControl, restart, CancellationToken.None));
         });
+        agent.MapPost("/chat", async (BackendState state, IHubContext<AgentHub> hub, string pipeName = "stand-in-chat", int windowsSession = 1) =>
+        {
+            var request = RemoteControlRequest(windowsSession);
+            return Answer(await hub.Clients.Client(state.CurrentAgentConnectionId!).InvokeAsync<OpResult>(AgentHubMethods.LaunchChatClient, windowsSession, pipeName, request.RequesterName, request.OrganizationName, CancellationToken.None));
+        });
         app.MapPost("/stand-in/pending-remote-control", (BackendState state, int windowsSession = 1) => (state.PendingRemoteControl = RemoteControlRequest(windowsSession)).RemoteControlSessionId);
     }
 

@@ -34,7 +34,7 @@ public class BackendState
     /// <summary>Connection ID of the agent's current ephemeral session.</summary>
     public string? CurrentEphemeralConnectionId { get; set; }
 
-    /// <summary>When set, the hub refuses ephemeral sessions for good (BackendIgnoring).</summary>
+    /// <summary>When set, or with the IgnoreEphemeralSessions setting, the hub refuses ephemeral sessions for good (BackendIgnoring).</summary>
     public bool IgnoreEphemeralSessions { get; set; }
 
     /// <summary>A remote-control session held for the agent's next pending-sessions check.</summary>

@@ -54,6 +54,12 @@ public static class EphemeralSessions
             Answer(await Agent(hub, state).InvokeAsync<OpResult<IReadOnlyList<PowershellExecutionHostDto>>>(nameof(IEphemeralAgentRPC.GetPowershellExecutionHosts), CancellationToken.None)));
         ephemeral.MapGet("/installation", async (IHubContext<EphemeralSessionHub> hub, BackendState state) =>
             Answer(await Agent(hub, state).InvokeAsync<OpResult<AgentInstallationDetails>>(nameof(IEphemeralAgentRPC.GetInstallationState), CancellationToken.None)));
+        ephemeral.MapPost("/install", async (IHubContext<EphemeralSessionHub> hub, BackendState state) =>
+            Answer(await Agent(hub, state).InvokeAsync<OpResult>(nameof(IEphemeralAgentRPC.Install), CancellationToken.None)));
+        ephemeral.MapPost("/update", async (IHubContext<EphemeralSessionHub> hub, BackendState state) =>
+            Answer(await Agent(hub, state).InvokeAsync<OpResult<AgentInstallationDetails>>(nameof(IEphemeralAgentRPC.Update), CancellationToken.None)));
+        ephemeral.MapPost("/uninstall", async (IHubContext<EphemeralSessionHub> hub, BackendState state) =>
+            Answer(await Agent(hub, state).InvokeAsync<OpResult>(nameof(IEphemeralAgentRPC.Uninstall), CancellationToken.None)));
 
         ephemeral.MapGet("/registry", async (string path, IHubContext<EphemeralSessionHub> hub, BackendState state) =>
         {
@@ -62,10 +68,18 @@ public static class EphemeralSessions
             var values = await agent.InvokeAsync<OpResult<IReadOnlyList<RegistryValueDto>>>(nameof(IEphemeralAgentRPC.GetValues), View, path, CancellationToken.None);
             return Results.Json(new { subKeys = subKeys.Value, values = values.Value, reason = subKeys.Reason });
         });
+        ephemeral.MapGet("/registry/base-keys", async (IHubContext<EphemeralSessionHub> hub, BackendState state) =>
+            Answer(await Agent(hub, state).InvokeAsync<OpResult<IReadOnlyList<RegistryKeyDto>>>(nameof(IEphemeralAgentRPC.GetBaseKeys), View, CancellationToken.None)));
         ephemeral.MapPost("/registry/key", async (string path, string name, IHubContext<EphemeralSessionHub> hub, BackendState state) =>
             Answer(await Agent(hub, state).InvokeAsync<OpResult<RegistryKeyDto>>(nameof(IEphemeralAgentRPC.CreateSubKey), View, path, name, CancellationToken.None)));
+        ephemeral.MapPost("/registry/key/rename", async (string path, string newName, IHubContext<EphemeralSessionHub> hub, BackendState state) =>
+            Answer(await Agent(hub, state).InvokeAsync<OpResult>(nameof(IEphemeralAgentRPC.RenameKey), View, path, newName, CancellationToken.None)));
+        ephemeral.MapDelete("/registry/key", async (string path, IHubContext<EphemeralSessionHub> hub, BackendState state, bool recursive = false) =>
+            Answer(await Agent(hub, state).InvokeAsync<OpResult>(nameof(IEphemeralAgentRPC.DeleteKey), View, path, recursive, true, CancellationToken.None)));
         ephemeral.MapPut("/registry/value", async (string path, string name, string value, IHubContext<EphemeralSessionHub> hub, BackendState state, RegistryValueKindDto kind = RegistryValueKindDto.String) =>
             Answer(await Agent(hub, state).InvokeAsync<OpResult>(nameof(IEphemeralAgentRPC.SetValue), View, path, name, kind == RegistryValueKindDto.DWord ? int.Parse(value) : value, kind, CancellationToken.None)));
+        ephemeral.MapPost("/registry/value/rename", async (string path, string name, string newName, IHubContext<EphemeralSessionHub> hub, BackendState state) =>
+            Answer(await Agent(hub, state).InvokeAsync<OpResult>(nameof(IEphemeralAgentRPC.RenameValue), View, path, name, newName, CancellationToken.None)));
         ephemeral.MapDelete("/registry/value", async (string path, string name, IHubContext<EphemeralSessionHub> hub, BackendState state) =>
             Answer(await Agent(hub, state).InvokeAsync<OpResult>(nameof(IEphemeralAgentRPC.DeleteValue), View, path, name, true, CancellationToken.None)));
         ephemeral.MapGet("/registry/search", async (string path, string pattern, IHubContext<EphemeralSessionHub> hub, BackendState state) =>

@@ -73,7 +73,7 @@ internal class AgentInstaller : IAgentInstaller
     /// <summary>
     /// Two binary names are checked because either may exist on disk; the first name found wins.
     /// </summary>
-    private static readonly string _installPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "DaldaTra", "DaldaTra.Agent.exe");
+    private static readonly string _installPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "DaldaTra", "Daldatra.Agent.exe");
     private static readonly string _oldInstallPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "DaldaTra", "DaldaTra.Agent.Service.exe");
     private const string _registrySoftwareKey = @"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
     private const string _installationName = @"DaldaTra Agent";

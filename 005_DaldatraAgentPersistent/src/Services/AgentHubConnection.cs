@@ -177,6 +177,7 @@ internal class AgentHubConnection : IAgentHubConnection, IAsyncDisposable
             _remoteControlLauncher.LaunchRemoteControl(request.TargetWindowsSession, request.RemoteControlSessionId, request.AccessKey, request.RequesterName, request.OrganizationName));
         connection.On<RestartRemoteControlRequest, OpResult>(AgentHubMethods.RestartRemoteControl, request =>
             _remoteControlLauncher.RestartRemoteControlSession(request.ViewerIds, request.RemoteControlSessionId.ToString(), request.AccessKey, request.RequesterName, request.OrganizationName, request.TargetWindowsSession));
+        connection.On<int, string, string, string, OpResult>(AgentHubMethods.LaunchChatClient, _remoteControlLauncher.LaunchChatClient);
         connection.On<RunScriptRequest, string>(AgentHubMethods.RunScript, async request =>
         {
             using var timeout = new CancellationTokenSource(request.Timeout);

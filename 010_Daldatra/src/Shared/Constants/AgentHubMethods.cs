@@ -12,6 +12,7 @@ namespace Daldatra.Shared.Constants
 
         public const string StartRemoteControl = nameof(StartRemoteControl);
         public const string RestartRemoteControl = nameof(RestartRemoteControl);
+        public const string LaunchChatClient = nameof(LaunchChatClient);
         public const string RunScript = nameof(RunScript);
     }
 }
