@@ -11,6 +11,8 @@ namespace Daldatra.WindowsHost;
 
 public sealed class FileRegistry(string filePath) : IRegistryAccessor
 {
+    // Populate keeps the case-insensitive dictionaries when the tree is read back.
+    [System.Text.Json.Serialization.JsonObjectCreationHandling(System.Text.Json.Serialization.JsonObjectCreationHandling.Populate)]
     private sealed class Node
     {
         public Dictionary<string, Node> Keys { get; set; } = new(StringComparer.OrdinalIgnoreCase);

@@ -67,7 +67,7 @@ public class ServiceRunTests
     }
 
     [Fact]
-    public async Task The_hub_runs_scripts_and_remote_control_on_the_agent_and_the_agent_starts_a_pending_session()
+    public async Task The_hub_runs_scripts_remote_control_and_chat_on_the_agent_and_the_agent_starts_a_pending_session()
     {
         await using var run = await AgentRun.StartBackendAsync();
         using var client = new HttpClient { BaseAddress = new Uri(run.BackendUrl) };
@@ -84,6 +84,7 @@ public class ServiceRunTests
         // The launcher needs Windows to start the client; here it answers its failure result.
         Assert.Contains("Windows Principal functionality is not supported", await Post("/stand-in/agent/remote-control"));
         Assert.Contains("Windows Principal functionality is not supported", await Post("/stand-in/agent/restart-remote-control?viewers=a,b"));
+        Assert.Contains("Windows Principal functionality is not supported", await Post("/stand-in/agent/chat"));
     }
 
     [Fact]

@@ -5,15 +5,21 @@ using System.Security.Cryptography;
 using System.ServiceProcess;
 using System.Text;
 using Daldatra.Agent.Configuration;
+using Daldatra.Agent.Configuration.Options;
+using Daldatra.Agent.Ephemeral;
+using Daldatra.Agent.Ephemeral.Services;
 using Daldatra.Agent.Http;
 using Daldatra.Agent.Persistent;
 using Daldatra.Agent.Persistent.Services;
 using Daldatra.Agent.Startup.Shared;
 using Daldatra.Shared.Abstractions.Device;
+using Daldatra.Shared.Abstractions.Device.FileSystem;
 using Daldatra.Shared.Abstractions.Device.Processes;
 using Daldatra.Shared.Abstractions.Device.Windows;
 using Daldatra.Shared.Abstractions.Device.Windows.Threading;
 using Daldatra.Shared.DataContracts.Agent;
+using Daldatra.Shared.DataContracts.Agent.EphemeralRpc;
+using Daldatra.Shared.Primitives;
 using Daldatra.WindowsHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -32,27 +38,31 @@ public class UpdateTests
     private readonly FakeService _service = new();
     private readonly FakeBackend _backend = new();
     private readonly string _startupExe = new SystemEnvironment(new MockFileSystem()).StartupExe;
+    private readonly string _stateDirectory = Directory.CreateTempSubdirectory().FullName;
     private readonly IServiceProvider _services;
 
     public UpdateTests()
     {
-        var stateDirectory = Directory.CreateTempSubdirectory().FullName;
         var builder = Host.CreateApplicationBuilder();
         builder.AddSharedConfiguration(StartupMode.ServiceInstall);
+        AddDoubles(builder);
+        builder.AddInstallerServices();
+        _services = builder.Build().Services;
+    }
+
+    private void AddDoubles(HostApplicationBuilder builder) =>
         builder.Services.AddSingleton<IFileSystem>(_fileSystem)
             .AddSingleton<ISystemEnvironment>(new SystemEnvironment(_fileSystem))
             .AddSingleton<TimeProvider>(_time)
             .AddSingleton<IProcessManager>(_processes)
             .AddSingleton<IServiceController>(_service)
             .AddSingleton<IElevationChecker>(new Elevated())
-            .AddSingleton<IRegistryAccessor>(new FileRegistry(Path.Combine(stateDirectory, "registry.json")))
+            .AddSingleton<IRegistryAccessor>(new FileRegistry(Path.Combine(_stateDirectory, "registry.json")))
             .AddSingleton<IGlobalSemaphoreProvider>(new LocalSemaphores())
-            .AddSingleton<IGlobalEventWaitProvider>(new FileGlobalEventWaitProvider(stateDirectory))
+            .AddSingleton<IGlobalEventWaitProvider>(new FileGlobalEventWaitProvider(_stateDirectory))
+            .AddSingleton<IFileVersionProvider>(new ContentVersions(_fileSystem))
             .AddSingleton<IHttpClientFactory>(_backend)
             .AddSingleton<IBackendApi>(_backend);
-        builder.AddInstallerServices();
-        _services = builder.Build().Services;
-    }
 
     [Fact]
     public async Task Updater_launches_the_installer_only_for_a_new_verified_build_that_has_not_failed_lately()
@@ -112,6 +122,47 @@ public class UpdateTests
         Assert.False(await _services.GetRequiredService<IFailedUpdatesManager>().ShouldInstallUpdate(Hash("build 2"), default));
     }
 
+    [Fact]
+    public async Task Uninstall_stops_the_service_and_removes_the_installed_exe_and_its_uninstall_entry()
+    {
+        _fileSystem.AddFile(PathHelpers.AgentExeInstallPath, new MockFileData("build 1"));
+        AddUninstallEntry("1.0.0");
+
+        await _services.GetRequiredService<IPersistentAgentInstaller>().Uninstall(default);
+
+        Assert.Equal(ServiceControllerStatus.Stopped, _service.Status);
+        Assert.False(_fileSystem.File.Exists(PathHelpers.AgentExeInstallPath));
+        Assert.Empty(_services.GetRequiredService<IRegistryAccessor>().LocalMachine.OpenSubKey(PathHelpers.UninstallRegistryKeyPath)!.GetSubKeyNames());
+    }
+
+    [Fact]
+    public async Task Ephemeral_update_replaces_the_installed_exe_with_its_own_and_answers_the_new_state()
+    {
+        var builder = Host.CreateApplicationBuilder();
+        builder.AddSharedConfiguration(StartupMode.EphemeralRun);
+        builder.Configuration["EphemeralAgentOptions:TormetixScriptPath"] = "/scripts";
+        builder.Services.Configure<EphemeralAgentOptions>(builder.Configuration.GetSection(EphemeralAgentOptions.SectionKey));
+        AddDoubles(builder);
+        builder.AddEphemeralServices();
+        var installer = builder.Build().Services.GetRequiredService<IAgentInstaller>();
+        _fileSystem.AddFile(PathHelpers.AgentExeInstallPath, new MockFileData("1.0.0"));
+        _fileSystem.AddFile("/scripts/DaldaTra.Agent.Ephemeral.exe", new MockFileData("2.0.0"));
+        AddUninstallEntry("1.0.0");
+
+        var updated = await installer.Update();
+
+        Assert.True(updated.IsSuccess, updated.Reason);
+        Assert.Equal(new AgentInstallationDetails(true, true, true, "2.0.0", "2.0.0"), updated.Value);
+        Assert.Equal("2.0.0", _fileSystem.File.ReadAllText(PathHelpers.AgentExeInstallPath));
+    }
+
+    private void AddUninstallEntry(string version)
+    {
+        using var entry = _services.GetRequiredService<IRegistryAccessor>().LocalMachine.CreateSubKey(PathHelpers.UninstallRegistryKeyPath + @"\DaldaTraAgent");
+        entry.SetValue("DisplayName", PathHelpers.AgentRegistryDisplayName);
+        entry.SetValue("DisplayVersion", version);
+    }
+
     private static string Hash(string content) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(content)));
 
     private sealed class ManualTime : TimeProvider
@@ -127,6 +178,15 @@ public class UpdateTests
             createdNew = true;
             return new Semaphore(initialCount, maximumCount);
         }
+    }
+
+    /// <summary>
+    /// A file's product version is its text.
+    /// </summary>
+    private sealed class ContentVersions(IFileSystem fileSystem) : IFileVersionProvider
+    {
+        public System.Diagnostics.FileVersionInfo GetFileVersionInfo(string filePath) => throw new NotSupportedException();
+        public OpResult<string?> GetFileProductVersion(string filePath) => OpResult.Ok<string?>(fileSystem.File.ReadAllText(filePath));
     }
 
     private sealed class Elevated : IElevationChecker
