@@ -64,7 +64,8 @@ internal class AgentInstaller : IAgentInstaller
 
     private sealed record UpdateState(
         string BackupPath,
-        string TargetAgentPath
+        string TargetAgentPath,
+        string PreviousVersion
     )
     {
         public bool UpdateCompletedSuccessfully { get; set; } = false;
@@ -151,7 +152,7 @@ internal class AgentInstaller : IAgentInstaller
         // Rollback runs when this disposable is disposed on every exit path below, and does
         // nothing once UpdateCompletedSuccessfully is set, so any early return or exception after
         // this point restores the backup.
-        var revertibleFileUpdateTransaction = CallbackDisposable.CreateAsync(new UpdateState(backupPath, targetAgentPath), PerformUpdateTransactionRollback,
+        var revertibleFileUpdateTransaction = CallbackDisposable.CreateAsync(new UpdateState(backupPath, targetAgentPath, currentState.Value.DetectedInstalledVersion), PerformUpdateTransactionRollback,
             ex =>
             {
                 _logger.LogError(ex, "Error occurred while rolling back changes after in-place update failure.");
@@ -280,8 +281,8 @@ internal class AgentInstaller : IAgentInstaller
     }
 
     /// <summary>
-    /// Moves the backup over the target, which consumes the backup file, then tries to restart the
-    /// service; failures are logged, not thrown.
+    /// Moves the backup over the target, which consumes the backup file, restores the uninstall
+    /// entry's version, then tries to restart the service; failures are logged, not thrown.
     /// </summary>
     private async ValueTask PerformUpdateTransactionRollback(UpdateState state)
     {
@@ -298,6 +299,15 @@ internal class AgentInstaller : IAgentInstaller
             _fileSystem.File.Move(sourceFileName: state.BackupPath, destFileName: state.TargetAgentPath, overwrite: true);
             return ValueTask.CompletedTask;
         }, _appLifetime.ApplicationStopping);
+        // The uninstall entry goes back to the restored binary's version too, else a later
+        // update would find the versions equal and skip.
+        var registryResult = DoAgentInstallationRegistryOperation(registry =>
+        {
+            registry!.SetValue("DisplayVersion", state.PreviousVersion);
+            return OpResult.Ok();
+        }, writable: true);
+        if (!registryResult.IsSuccess)
+            _logger.LogError(registryResult.Exception, "Failed to restore registry entry version: {Reason}", registryResult.Reason);
         _logger.LogWarning("Binary was rolled back. Starting service.");
 
         // Attempt service restart against backup binary.

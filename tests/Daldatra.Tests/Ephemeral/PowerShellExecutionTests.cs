@@ -74,6 +74,22 @@ public class PowerShellExecutionTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task A_host_whose_helper_has_died_is_shut_down_on_stop_and_its_log_file_deleted()
+    {
+        var (_, output) = await RunAsync("$PID");
+        var host = (PowerShellExecutionHost)_agent.Services.GetRequiredService<IPowerShellExecutionHostPool>().Hosts.Single(host => host.PipeHostPID == Pid(output[0]));
+        var logFile = host.PipeHostLogFilePath!;
+        using (var helper = Process.GetProcessById((int)host.PipeHostPID))
+        {
+            helper.Kill();
+            await helper.WaitForExitAsync();
+        }
+
+        await _agent.StopAsync();
+        await EphemeralAgent.Eventually(() => Task.FromResult(!File.Exists(logFile)));
+    }
+
+    [Fact]
     public async Task A_failing_script_reports_its_error()
     {
         var (_, output) = await RunAsync("throw 'Something went wrong'");

@@ -136,7 +136,7 @@ public class UpdateTests
     }
 
     [Fact]
-    public async Task Ephemeral_update_replaces_the_installed_exe_with_its_own_and_answers_the_new_state()
+    public async Task Ephemeral_update_replaces_the_installed_exe_with_its_own_and_rolls_exe_and_version_back_when_the_service_does_not_start()
     {
         var builder = Host.CreateApplicationBuilder();
         builder.AddSharedConfiguration(StartupMode.EphemeralRun);
@@ -154,6 +154,12 @@ public class UpdateTests
         Assert.True(updated.IsSuccess, updated.Reason);
         Assert.Equal(new AgentInstallationDetails(true, true, true, "2.0.0", "2.0.0"), updated.Value);
         Assert.Equal("2.0.0", _fileSystem.File.ReadAllText(PathHelpers.AgentExeInstallPath));
+
+        _fileSystem.File.WriteAllText("/scripts/DaldaTra.Agent.Ephemeral.exe", "3.0.0");
+        _service.FailNextStart = true;
+        await Assert.ThrowsAsync<InvalidOperationException>(installer.Update);
+        Assert.Equal("2.0.0", _fileSystem.File.ReadAllText(PathHelpers.AgentExeInstallPath));
+        Assert.Equal("2.0.0", installer.GetInstallationState().Value.DetectedInstalledVersion);
     }
 
     private void AddUninstallEntry(string version)

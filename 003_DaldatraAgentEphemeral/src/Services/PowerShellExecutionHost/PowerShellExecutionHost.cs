@@ -125,7 +125,7 @@ public class PowerShellExecutionHost : IPowerShellExecutionHost, IAsyncDisposabl
                             await Task.Delay(TimeSpan.FromMilliseconds(100), cancellationToken);
                             continue;
                         }
-                        accumulatedOutput.AppendLine(line);
+                        lock (accumulatedOutput) accumulatedOutput.AppendLine(line);
                         _logger.LogDebug($"StdOutReader: {{Line}}", line);
                     }
                 }
@@ -178,13 +178,17 @@ public class PowerShellExecutionHost : IPowerShellExecutionHost, IAsyncDisposabl
         {
             _logger.LogError(ex, "Failed to establish pipe connection with PSPipeHost {PipeHostPID}.", PipeHostPID);
 
+            // The stdout reader may still be appending, so the text is read under its lock.
+            string stdOut;
+            lock (accumulatedOutput) stdOut = accumulatedOutput.ToString();
+
             // if timeout is triggered, need to throw a better exception connection timedout
             if (timeoutCts.IsCancellationRequested)
             {
-                throw new PSPipeHostFailedToConnectException($"The PSPipeHost (PID: {PipeHostPID}) failed to connect to the pipe within expected window. PSPipeHostStdOut: {accumulatedOutput}", ex);
+                throw new PSPipeHostFailedToConnectException($"The PSPipeHost (PID: {PipeHostPID}) failed to connect to the pipe within expected window. PSPipeHostStdOut: {stdOut}", ex);
             }
 
-            throw new PSPipeHostFailedToConnectException($"The PSPipeHost (PID: {PipeHostPID}) experienced an unexpected error during initialization. PSPipeHostStdOut: {accumulatedOutput}", ex);
+            throw new PSPipeHostFailedToConnectException($"The PSPipeHost (PID: {PipeHostPID}) experienced an unexpected error during initialization. PSPipeHostStdOut: {stdOut}", ex);
         }
         finally
         {
@@ -193,7 +197,7 @@ public class PowerShellExecutionHost : IPowerShellExecutionHost, IAsyncDisposabl
             await linkedCts.CancelAsync();
         }
 
-        _hostInitStdOut = accumulatedOutput.ToString();
+        lock (accumulatedOutput) _hostInitStdOut = accumulatedOutput.ToString();
         return _hostInitStdOut;
     }
 
@@ -214,7 +218,7 @@ public class PowerShellExecutionHost : IPowerShellExecutionHost, IAsyncDisposabl
         _logger.LogInformation("Sending script to PSPipeHost {PipeHostPID}...", PipeHostPID);
 
         // pair top-level cancellation stuff to this method
-        var pairedCancellationToken = PairHostCancelTo(startInvocationCancellationToken);
+        using var pairedCancellationToken = PairHostCancelTo(startInvocationCancellationToken);
 
         LastUsedAt = DateTime.UtcNow;
         await SendScriptToPipeHostAsync(cliXmlParams, script, pairedCancellationToken.Token);
@@ -459,11 +463,15 @@ public class PowerShellExecutionHost : IPowerShellExecutionHost, IAsyncDisposabl
                 {
                     _logger.LogWarning("PSPipeHost({PipeHostPID}) graceful shutdown of pipe failed. Will forcefully kill process Reason:'{Reason}'.", PipeHostPID, killPipe.Reason);
                     // The process id is held as uint and cast unchecked to int. Killing the entire
-                    // tree also ends any child processes the helper started.
-                    using var process = Process.GetProcessById(unchecked((int)_pipeHost.ProcessId));
-                    process.Kill(entireProcessTree: true);
-                    _pipeHost.Dispose();
+                    // tree also ends any child processes the helper started. A helper that has
+                    // already exited is not looked up, as the lookup would throw.
+                    if (!_pipeHost.HasExited)
+                    {
+                        using var process = Process.GetProcessById(unchecked((int)_pipeHost.ProcessId));
+                        process.Kill(entireProcessTree: true);
+                    }
                 }
+                _pipeHost.Dispose();
 
                 // The pipe is disconnected and disposed only when a helper was launched, so a host
                 // that never got past launch leaves the pipe server alone.
