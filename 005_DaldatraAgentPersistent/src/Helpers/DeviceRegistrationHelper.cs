@@ -38,7 +38,7 @@ public static class DeviceRegistrationHelper
 
         logger.LogInformation("Created directory at {DirName}", PathHelpers.ProgramCADPath);
         // Create a new RestClient
-        var restClient = new RestClient(regParams.AgentInstallerBackendAddress);
+        using var restClient = new RestClient(regParams.AgentInstallerBackendAddress);
         logger.LogInformation("Attempting to register new device with serial number / hardware id: {SerialNumberOrHWID}", serialNumberOrHWID);
 
         var request = new RestRequest("installer/challenge/request", Method.Post);

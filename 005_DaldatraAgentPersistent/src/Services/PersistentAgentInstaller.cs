@@ -160,10 +160,9 @@ internal class PersistentAgentInstaller : IPersistentAgentInstaller
         catch (OperationCanceledException ex)
         {
             _logger.LogCritical(ex, "Installation timed out.");
-            // Recovery is passed the same token that was already cancelled, so any awaited step
-            // inside it can throw again at once; RecoverBackupExe catches and logs that instead of
-            // letting it escape.
-            await RecoverBackupExe(effectiveExePath, cancellationToken);
+            // Recovery does not take the cancelled token, which would make each of its steps throw
+            // at once and leave the service stopped.
+            await RecoverBackupExe(effectiveExePath, CancellationToken.None);
             return;
         }
         catch (Exception ex)

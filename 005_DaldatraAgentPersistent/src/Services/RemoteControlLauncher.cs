@@ -216,8 +216,7 @@ internal class RemoteControlLauncher : IRemoteControlLauncher
                 return OpResult.Fail(serverUrl.Reason);
             }
 
-            // The command line is built by plain concatenation, so a path containing spaces would
-            // be split unless StartupExe itself carries quotes.
+            // The path is quoted on the command line, as it may contain spaces.
             var rustDeskBinaryPath = _systemEnvironment.StartupExe;
 
             var isRunningAsSystem = WindowsIdentity.GetCurrent().IsSystem;
@@ -228,7 +227,7 @@ internal class RemoteControlLauncher : IRemoteControlLauncher
                 // If we start the process without these functions, it will not show up on the user desktop.
 
                 var success = _win32Interop.CreateInteractiveSystemProcess(
-                    rustDeskBinaryPath + " " + args,
+                    "\"" + rustDeskBinaryPath + "\" " + args,
                     targetWindowsSession,
                     false,
                     out var processInformation);

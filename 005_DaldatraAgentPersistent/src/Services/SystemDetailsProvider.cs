@@ -17,7 +17,9 @@ public class SystemDetailsProvider : ISystemDetailsProvider
         {
             // Only the first board instance is read. In strict mode, both a WMI failure and an
             // empty result throw; otherwise an empty string is returned.
-            foreach (var obj in new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_BaseBoard").Get())
+            using var searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_BaseBoard");
+            using var results = searcher.Get();
+            foreach (var obj in results)
             {
                 return ((ManagementObject)obj).GetPropertyValue("SerialNumber")?.ToString() ?? string.Empty;
             }
@@ -47,8 +49,8 @@ public class SystemDetailsProvider : ISystemDetailsProvider
         var results = new StringBuilder();
         try
         {
-            var mc = new ManagementClass(pWmiClass);
-            var moc = mc.GetInstances();
+            using var mc = new ManagementClass(pWmiClass);
+            using var moc = mc.GetInstances();
             foreach (var mo in moc)
             {
                 foreach (string trait in props)
@@ -79,7 +81,9 @@ public class SystemDetailsProvider : ISystemDetailsProvider
     {
         try
         {
-            foreach (var obj in new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Bios").Get())
+            using var searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Bios");
+            using var results = searcher.Get();
+            foreach (var obj in results)
             {
                 // Returns null, despite the non-nullable signature, when there is no instance, the
                 // property is missing or the query fails; callers must check for null.
@@ -136,7 +140,9 @@ public class SystemDetailsProvider : ISystemDetailsProvider
     {
         try
         {
-            foreach (var obj in new ManagementObjectSearcher("SELECT Manufacturer FROM Win32_ComputerSystem").Get())
+            using var searcher = new ManagementObjectSearcher("SELECT Manufacturer FROM Win32_ComputerSystem");
+            using var results = searcher.Get();
+            foreach (var obj in results)
             {
                 return ((ManagementObject)obj)["Manufacturer"]?.ToString()!;
             }
@@ -152,7 +158,9 @@ public class SystemDetailsProvider : ISystemDetailsProvider
     {
         try
         {
-            foreach (var obj in new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem").Get())
+            using var searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
+            using var results = searcher.Get();
+            foreach (var obj in results)
             {
                 return ((ManagementObject)obj)["Caption"]?.ToString()!;
             }
@@ -169,7 +177,9 @@ public class SystemDetailsProvider : ISystemDetailsProvider
     {
         try
         {
-            foreach (var obj in new ManagementObjectSearcher("SELECT OSArchitecture FROM Win32_OperatingSystem").Get())
+            using var searcher = new ManagementObjectSearcher("SELECT OSArchitecture FROM Win32_OperatingSystem");
+            using var results = searcher.Get();
+            foreach (var obj in results)
             {
                 return ((ManagementObject)obj)["OSArchitecture"]?.ToString()!;
             }
@@ -191,7 +201,9 @@ public class SystemDetailsProvider : ISystemDetailsProvider
     {
         try
         {
-            foreach (var obj in new ManagementObjectSearcher("SELECT ChassisTypes FROM Win32_SystemEnclosure").Get())
+            using var searcher = new ManagementObjectSearcher("SELECT ChassisTypes FROM Win32_SystemEnclosure");
+            using var results = searcher.Get();
+            foreach (var obj in results)
             {
                 var chassisTypesString = ((ManagementObject)obj)["ChassisTypes"];
                 // ChassisTypes comes back as an array object; a JSON round trip turns it into a
@@ -212,7 +224,9 @@ public class SystemDetailsProvider : ISystemDetailsProvider
     {
         try
         {
-            foreach (var obj in new ManagementObjectSearcher("Select ProductType from Win32_OperatingSystem").Get())
+            using var searcher = new ManagementObjectSearcher("Select ProductType from Win32_OperatingSystem");
+            using var results = searcher.Get();
+            foreach (var obj in results)
             {
                 // A ProductType of 2 identifies a domain controller.
                 return Convert.ToInt32(((ManagementObject)obj)["ProductType"]) == 2;

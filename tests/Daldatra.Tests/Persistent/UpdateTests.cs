@@ -123,6 +123,22 @@ public class UpdateTests
     }
 
     [Fact]
+    public async Task Installer_cancelled_after_replacing_the_exe_still_restores_it_and_restarts_the_service()
+    {
+        _fileSystem.AddFile(_startupExe, new MockFileData("build 2"));
+        _fileSystem.AddFile(PathHelpers.AgentExeInstallPath, new MockFileData("build 1"));
+        _fileSystem.AddFile(PathHelpers.ConfigFilePath, new MockFileData("{}"));
+        using var cancellation = new CancellationTokenSource();
+        _service.CancelOnNextStart = cancellation;
+
+        await _services.GetRequiredService<IPersistentAgentInstaller>().Install(cancellation.Token);
+
+        Assert.Equal("build 1", _fileSystem.File.ReadAllText(PathHelpers.AgentExeInstallPath));
+        Assert.Equal(ServiceControllerStatus.Running, _service.Status);
+        Assert.False(await _services.GetRequiredService<IFailedUpdatesManager>().ShouldInstallUpdate(Hash("build 2"), default));
+    }
+
+    [Fact]
     public async Task Uninstall_stops_the_service_and_removes_the_installed_exe_and_its_uninstall_entry()
     {
         _fileSystem.AddFile(PathHelpers.AgentExeInstallPath, new MockFileData("build 1"));
@@ -240,11 +256,13 @@ public class UpdateTests
     }
 
     /// <summary>
-    /// The agent service; when told to, its next start fails as a broken build's would.
+    /// The agent service; when told to, its next start fails as a broken build's would, or is
+    /// cancelled before the service runs.
     /// </summary>
     private sealed class FakeService : IServiceController, IService
     {
         public bool FailNextStart { get; set; }
+        public CancellationTokenSource? CancelOnNextStart { get; set; }
         public string ServiceName => PathHelpers.AgentServiceName;
         public ServiceControllerStatus Status { get; private set; } = ServiceControllerStatus.Running;
         public IService[] GetServices() => [this];
@@ -257,11 +275,19 @@ public class UpdateTests
                 FailNextStart = false;
                 throw new InvalidOperationException("The service did not start.");
             }
+            if (CancelOnNextStart is { } cancellation)
+            {
+                CancelOnNextStart = null;
+                cancellation.Cancel();
+                return;
+            }
             Status = ServiceControllerStatus.Running;
         }
 
         public Task WaitForStatusAsync(ServiceControllerStatus desiredStatus, TimeSpan timeout, CancellationToken cancellationToken = default) =>
-            Status == desiredStatus ? Task.CompletedTask : throw new System.ServiceProcess.TimeoutException();
+            Status == desiredStatus ? Task.CompletedTask
+            : cancellationToken.IsCancellationRequested ? Task.FromCanceled(cancellationToken)
+            : throw new System.ServiceProcess.TimeoutException();
 
         public void Dispose()
         {
