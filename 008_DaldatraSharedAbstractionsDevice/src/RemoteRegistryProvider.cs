@@ -189,13 +189,20 @@ public partial class RemoteRegistryProvider : IRemoteRegistryProvider
         // Open key for read/write
         using var registryKeyDto = OpenRegistryKey(registryView, fullKeyPath, writable: true);
 
+        // As for keys, the name check ignores case; a taken name, the value's own included, would
+        // be overwritten and then deleted below.
+        if (registryKeyDto.GetValueNames().Any(x => x.Equals(newValueName, StringComparison.OrdinalIgnoreCase)))
+        {
+            throw new ArgumentException("A value with the same name already exists.", nameof(newValueName));
+        }
+
         var valueKind = registryKeyDto.GetValueKind(valueName);
         // A null read is replaced by an empty value of the same kind, so SetValue gets data that
         // matches the kind instead of failing on null.
         var valueData = registryKeyDto.GetValue(valueName) ?? GetDefaultValue(valueKind);
 
         // The new value is written before the old one is deleted, so a failed write keeps the
-        // original; if newValueName equals valueName, the delete removes the value just written.
+        // original.
         registryKeyDto.SetValue(newValueName, valueData, valueKind);
 
         // Delete the existing value
@@ -268,12 +275,10 @@ public partial class RemoteRegistryProvider : IRemoteRegistryProvider
                 registryKeyDto.SetValue(valueName, qwordValue, global::Microsoft.Win32.RegistryValueKind.QWord);
                 break;
             default:
-                // value.GetType() means a null value throws NullReferenceException here instead of
-                // the data-type exception.
                 throw new RegistryValueDataTypeException(
                     $"Invalid registry value kind and data type combination.  " +
                     $"Key: {fullKeyPath}, Value Name: {valueName}, Value Kind: {valueKind}, " +
-                    $"Data Type {value.GetType().FullName}, Value Data: {value}");
+                    $"Data Type {value?.GetType().FullName}, Value Data: {value}");
         }
     }
 

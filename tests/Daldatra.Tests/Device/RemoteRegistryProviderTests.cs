@@ -96,8 +96,12 @@ public class RemoteRegistryProviderTests
     }
 
     [Fact]
-    public void RenameAndDeleteValue_KeepKindAndData()
+    public void RenameAndDeleteValue_KeepKindAndData_AndRenameRefusesATakenName()
     {
+        Assert.Throws<ArgumentException>(() => _provider.RenameValue(View, Acme, "Blob", "NAME"));
+        Assert.Throws<ArgumentException>(() => _provider.RenameValue(View, Acme, "Blob", "blob"));
+        Assert.Equal("Widget", _provider.GetValues(View, Acme).Single(v => v.ValueName == "Name").StringValue);
+
         _provider.RenameValue(View, Acme, "Blob", "Bytes");
         _provider.DeleteValue(View, Acme, "Name");
 
