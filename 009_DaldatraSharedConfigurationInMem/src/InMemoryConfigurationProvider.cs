@@ -26,11 +26,12 @@ internal sealed class InMemoryConfigurationProvider : ConfigurationProvider, IDi
 
     private void HandleSourceChanged(object? sender, EventArgs e)
     {
-        // Clearing and reloading under the lock keeps two overlapping changes from interleaving
-        // their keys in Data.
+        // The keys are loaded into a new dictionary that then replaces Data, so readers never see
+        // it half-filled; the lock keeps two overlapping changes from interleaving.
         using var updateScope = _updateLock.EnterScope();
-        Data.Clear();
-        _source.LoadData(Data);
+        var data = new Dictionary<string, string?>(StringComparer.OrdinalIgnoreCase);
+        _source.LoadData(data);
+        Data = data;
         OnReload();
     }
 }

@@ -98,7 +98,8 @@ internal class InMemoryConfigurationSource : IInMemoryConfigurationSource, IConf
     {
         using (var source = _backingSource.Lock())
         {
-            SetJsonNodeAtPath(source.Value, sectionKey, newSectionNode);
+            // Environment-style keys are normalized as GetSection does, so reads find the write.
+            SetJsonNodeAtPath(source.Value, sectionKey.Replace("__", ":"), newSectionNode);
         }
 
         SourceChanged?.Invoke(this, EventArgs.Empty);

@@ -45,7 +45,8 @@ public static class ServiceCollectionExtensions
         // Building here snapshots the configuration so the options binding has a section to point
         // at before the host is built.
         var configRoot = configuration.Build();
-        services.Configure<TOptions>(configRoot.GetSection(configurationSectionKey));
+        // Bound at the nested path that "__" in the key stands for, where the source writes it.
+        services.Configure<TOptions>(configRoot.GetSection(configurationSectionKey.Replace("__", ":")));
 
         // Created after the binding so the seeded values are written into the shared tree and
         // reach the bound options through reload.
@@ -66,7 +67,7 @@ public static class ServiceCollectionExtensions
             throw new InvalidOperationException($"An instance of {typeof(IInMemoryConfigurationSource<TOptions>).Name} is already registered. Only one instance per options type is allowed.");
         }
 
-        services.Configure<TOptions>(configuration.GetSection(configurationSectionKey));
+        services.Configure<TOptions>(configuration.GetSection(configurationSectionKey.Replace("__", ":")));
 
         var source = new InMemoryConfigurationSource<TOptions>(configurationSectionKey, sharedSource);
         services.TryAddSingleton<IInMemoryConfigurationSource>(sharedSource);

@@ -31,5 +31,11 @@ public class InMemoryConfigurationTests
         Assert.Equal(5, shared.GetSection<SampleOptions>("Sample")!.Count);
         Assert.Null(shared.GetSection<SampleOptions>("Missing:Section"));
         Assert.Throws<InvalidOperationException>(() => shared.Update("Sample:Name:Deeper", 1));
+
+        var nested = Host.CreateApplicationBuilder();
+        nested.AddInMemoryConfiguration(new SampleOptions { Name = "nested" }, "Outer__Sample");
+        using var nestedHost = nested.Build();
+        nestedHost.Services.GetRequiredService<IInMemoryConfigurationSource<SampleOptions>>().Update(o => new SampleOptions { Name = o.Name + "+" });
+        Assert.Equal("nested+", nestedHost.Services.GetRequiredService<IOptionsMonitor<SampleOptions>>().CurrentValue.Name);
     }
 }
