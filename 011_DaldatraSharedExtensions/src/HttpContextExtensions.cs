@@ -13,8 +13,8 @@ public static class HttpContextExtensions
       httpContext.Request.Body.Seek(0, SeekOrigin.Begin);
     }
 
-    // Disposing the reader also disposes the request body stream.
-    using var reader = new StreamReader(httpContext.Request.Body);
+    // The reader leaves the request body open, so later readers can still use it.
+    using var reader = new StreamReader(httpContext.Request.Body, leaveOpen: true);
 
     return await reader.ReadToEndAsync();
   }

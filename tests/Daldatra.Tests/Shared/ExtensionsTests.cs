@@ -15,6 +15,16 @@ public class ExtensionsTests
     }
 
     [Fact]
+    public async Task Request_body_reads_as_string_from_its_start_and_stays_open()
+    {
+        var context = new Microsoft.AspNetCore.Http.DefaultHttpContext();
+        context.Request.Body = new MemoryStream("body"u8.ToArray());
+
+        Assert.Equal("body", await context.ReadRequestBodyAsStringAsync());
+        Assert.Equal("body", await context.ReadRequestBodyAsStringAsync());
+    }
+
+    [Fact]
     public async Task Functional_extensions_dispose_and_swallow_failures()
     {
         var disposed = false;
