@@ -56,9 +56,13 @@ public struct CallbackDisposable<TState> : IDisposable
 }
 
 
-public struct AsyncCallbackDisposable<TState>(TState state, Func<TState, ValueTask> callback, Func<Exception, ValueTask>? exceptionHandler) : IAsyncDisposable
+/// <summary>
+/// A class, as an async method on a struct would clear the callback on a copy of it, and a second
+/// DisposeAsync would run the callback again.
+/// </summary>
+public class AsyncCallbackDisposable<TState>(TState state, Func<TState, ValueTask> callback, Func<Exception, ValueTask>? exceptionHandler) : IAsyncDisposable
 {
-    public readonly TState State => state;
+    public TState State => state;
 
     private Func<TState, ValueTask>? _dispose = callback;
     private readonly Func<Exception, ValueTask>? _exceptionHandler = exceptionHandler;

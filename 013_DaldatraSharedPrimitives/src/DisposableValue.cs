@@ -20,11 +20,22 @@ public static class DisposableValueExtensions
         var obj = factoryFunc();
         // IAsyncDisposable is preferred when the object implements both interfaces.
         var disposable = obj as IAsyncDisposable;
-        var val = await func(obj);
+        TValue val;
+        try
+        {
+            val = await func(obj);
+        }
+        catch
+        {
+            // No wrapper owns the object yet, so it is disposed here.
+            obj.Dispose();
+            throw;
+        }
 
         if (disposable is not null)
         {
-            return new DisposableValue<TValue>(val, async () => await disposable.DisposeAsync());
+            // Waited for, so disposal is done when Dispose returns and its failure reaches the handler.
+            return new DisposableValue<TValue>(val, () => disposable.DisposeAsync().AsTask().GetAwaiter().GetResult());
         }
         else
         {

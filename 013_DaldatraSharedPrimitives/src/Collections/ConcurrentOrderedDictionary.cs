@@ -130,12 +130,10 @@ public class ConcurrentOrderedDictionary<TKey, TValue>
 
         lock (_lock)
         {
-            // A missing key reads as null. A key stored with a null value also fails the type
-            // test, and Add then throws for the existing key.
-            var val = _dictionary[key];
-            if (val is TValue typedValue)
+            // A missing key reads as null like a stored null does, so presence is checked apart.
+            if (_dictionary.Contains(key))
             {
-                _dictionary[key] = updateValueFactory(key, typedValue);
+                _dictionary[key] = updateValueFactory(key, (TValue)_dictionary[key]!);
                 return AddOrUpdateResult.Updated;
             }
             else

@@ -36,18 +36,16 @@ public static class Debouncer
                 timer = new Timer(wait.TotalMilliseconds) { AutoReset = false };
                 timer.Elapsed += (_, _) =>
                 {
-                    try
+                    // Removed before running, so a call that comes while the action runs starts a
+                    // new timer instead of resetting this spent one.
+                    lock (_timers)
                     {
-                        action.Invoke();
-                    }
-                    finally
-                    {
-                        // Removed after running so the next call for the key starts a new timer.
                         if (_timers.TryRemove(key, out var timer))
                         {
                             timer.Dispose();
                         }
                     }
+                    action.Invoke();
                 };
 
                 _timers.TryAdd(key, timer);

@@ -27,6 +27,30 @@ public class PrimitivesTests
         Assert.Equal(string.Empty, OpResult.Ok().Reason);
     }
 
+    private sealed class Tracked : IDisposable, IAsyncDisposable
+    {
+        public bool Disposed { get; private set; }
+        public void Dispose() => Disposed = true;
+        public async ValueTask DisposeAsync()
+        {
+            await Task.Delay(50);
+            Disposed = true;
+        }
+    }
+
+    [Fact]
+    public async Task CreateDisposableValue_disposes_the_object_with_the_wrapper_or_when_the_work_fails()
+    {
+        var failing = new Tracked();
+        await Assert.ThrowsAsync<InvalidOperationException>(() => new Func<Tracked>(() => failing).CreateDisposableValue<Tracked, int>(_ => throw new InvalidOperationException()));
+        Assert.True(failing.Disposed);
+
+        var tracked = new Tracked();
+        var value = await new Func<Tracked>(() => tracked).CreateDisposableValue(_ => Task.FromResult(5));
+        Assert.Equal(5, value.Using(v => v));
+        Assert.True(tracked.Disposed);
+    }
+
     [Fact]
     public async Task Mutex_serializes_holders_and_times_out()
     {
