@@ -143,9 +143,12 @@ public abstract class BatchItemProcessor<TItem, TConfiguration> : EarlyStartupCr
                     ? CancellationToken.None
                     : stoppingToken;
 
+                // A copy, as an export cut off by the timeout may go on reading it while the batch
+                // is cleared and refilled.
+                var items = batch.ToArray();
                 await FunctionalExtensions.TryAsync(() => opts.ProcessBatchTimeoutMilliseconds > 0
             ? WaitHelper.RunWithStrictTimeoutAsync(
-                           (token) => ProcessBatchAsync(batch, token),
+                           (token) => ProcessBatchAsync(items, token),
                            TimeSpan.FromMilliseconds(opts.ProcessBatchTimeoutMilliseconds),
                            _timeProvider,
                            shutdownToken

@@ -81,13 +81,17 @@ public class ServicesTests
 
     private class Options : BatchItemProcessorOptions;
 
-    private class Collector(Options options) : BatchItemProcessor<int, Options>(NullLogger<BatchItemProcessor<int, Options>>.Instance, TimeProvider.System, new StaticOptionsMonitor<Options>(options))
+    /// <summary>
+    /// Takes each batch after a delay that ignores the token, as a slow export would.
+    /// </summary>
+    private class Collector(Options options, int delayMilliseconds = 0) : BatchItemProcessor<int, Options>(NullLogger<BatchItemProcessor<int, Options>>.Instance, TimeProvider.System, new StaticOptionsMonitor<Options>(options))
     {
         public List<int[]> Batches { get; } = [];
-        protected override Task ProcessBatchAsync(IReadOnlyCollection<int> items, CancellationToken cancellationToken)
+        protected override async Task ProcessBatchAsync(IReadOnlyCollection<int> items, CancellationToken cancellationToken)
         {
-            Batches.Add(items.ToArray());
-            return Task.CompletedTask;
+            await Task.Delay(delayMilliseconds, CancellationToken.None);
+            lock (Batches)
+                Batches.Add(items.ToArray());
         }
     }
 
@@ -109,6 +113,14 @@ public class ServicesTests
         Assert.Empty(byPeriod.Batches);
         await byPeriod.StopAsync(default);
         Assert.Equal([[9]], byPeriod.Batches);
+
+        var timedOut = new Collector(new Options { MaxItemCountPerBatch = 2, ProcessBatchTimeoutMilliseconds = 20 }, delayMilliseconds: 300);
+        foreach (var i in Enumerable.Range(1, 4))
+            timedOut.EnqueueItem(i);
+        await timedOut.StartingAsync(default);
+        Assert.True(await WaitHelper.WaitForAsync(() => timedOut.Batches.Count == 2, TimeSpan.FromSeconds(5)));
+        Assert.Equal([[1, 2], [3, 4]], timedOut.Batches.OrderBy(batch => batch[0]));
+        await timedOut.StopAsync(default);
     }
 
     private class Pool(Func<Task> creationGate) : ObjectPoolServer<object, string, string, object, ObjectPoolOptions>(NullLogger<ObjectPoolServer<object, string, string, object, ObjectPoolOptions>>.Instance, TimeProvider.System, new StaticOptionsMonitor<ObjectPoolOptions>(new()))
