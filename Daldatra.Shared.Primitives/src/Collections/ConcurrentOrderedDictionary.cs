@@ -227,9 +227,9 @@ public class ConcurrentOrderedDictionary<TKey, TValue>
             for (var i = 0; i < removeCount; i++)
             {
                 // Null values leave their buffer slot at its default.
-                if (_dictionary[index] is TValue projectedValue)
+                if (_dictionary[index] is TValue typedValue)
                 {
-                    values.BackingArray[i] = projectedValue;
+                    values.BackingArray[i] = typedValue;
                 }
                 // Removing at the same index shifts the next entry down into place.
                 _dictionary.RemoveAt(index);
@@ -287,9 +287,9 @@ public class ConcurrentOrderedDictionary<TKey, TValue>
         lock (_lock)
         {
             var val = _dictionary[key];
-            if (val is TValue projectedValue)
+            if (val is TValue typedValue)
             {
-                value = projectedValue;
+                value = typedValue;
                 _dictionary.Remove(key);
                 return true;
             }
@@ -311,9 +311,9 @@ public class ConcurrentOrderedDictionary<TKey, TValue>
             try
             {
                 var val = _dictionary[index];
-                if (val is TValue projectedValue)
+                if (val is TValue typedValue)
                 {
-                    value = projectedValue;
+                    value = typedValue;
                     _dictionary.RemoveAt(index);
                     return true;
                 }
