@@ -11,14 +11,12 @@ public static class TaskHelper
     public static void RunAsJoinableTask(Func<Task> func)
     {
         using var joinableTaskContext = new JoinableTaskContext();
-        JoinableTaskFactory joinableTaskFactory = joinableTaskContext.Factory;
-        joinableTaskFactory.Run(func);
+        joinableTaskContext.Factory.Run(func);
     }
 
     public static T RunAsJoinableTask<T>(Func<Task<T>> func)
     {
         using var joinableTaskContext = new JoinableTaskContext();
-        JoinableTaskFactory joinableTaskFactory = joinableTaskContext.Factory;
-        return joinableTaskFactory.Run(func);
+        return joinableTaskContext.Factory.Run(func);
     }
 } 
