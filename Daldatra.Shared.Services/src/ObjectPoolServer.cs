@@ -397,7 +397,7 @@ public abstract partial class ObjectPoolServer<TObject, TRequest, TKey, TRentalS
                     }
                 }
 
-                var podCreationBackoff = TimeSpan.FromSeconds(1);
+                var creationRateWindow = TimeSpan.FromSeconds(1);
                 var creationFailureWindow = TimeSpan.FromSeconds(20);
                 // Keys are visited in random order, so that the global limit of 5 concurrent
                 // creations is not always used up by the same keys.
@@ -424,7 +424,7 @@ public abstract partial class ObjectPoolServer<TObject, TRequest, TKey, TRentalS
 
                     // Creations scheduled within the last second are tracked. Keeping fewer than
                     // 10 of them limits the creation rate per key.
-                    while(state10.CreationScheduledTimes.TryPeek(out var scheduledTime) && scheduledTime < timeProvider.GetUtcNow() - podCreationBackoff)
+                    while(state10.CreationScheduledTimes.TryPeek(out var scheduledTime) && scheduledTime < timeProvider.GetUtcNow() - creationRateWindow)
                         state10.CreationScheduledTimes.Dequeue();
 
                     // Keys with no waiters and no rentals get no new objects. Idle pools never
