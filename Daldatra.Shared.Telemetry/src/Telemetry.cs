@@ -104,18 +104,18 @@ public static class Telemetry
             tags.Add(new KeyValuePair<string, object?>("activity.initiator.file.line", initiator.LineNumber));
         }
 
-        tags.Add(new KeyValuePair<string, object?>("activity.type", activityType.ToString()));
+        tags.Add(new KeyValuePair<string, object?>(ActivityTags.ActivityType, activityType.ToString()));
         // A caller-info default of "" is not null, so activities started through StartActivity
         // always get a file.path tag, even an empty one. Only direct callers that pass null leave
         // it out.
         if (filePath is { })
         {
-            tags.Add(new KeyValuePair<string, object?>("file.path", filePath));
+            tags.Add(new KeyValuePair<string, object?>(ActivityTags.FilePath, filePath));
         }
 
         if (lineNumber is not null)
         {
-            tags.Add(new KeyValuePair<string, object?>("file.line", lineNumber));
+            tags.Add(new KeyValuePair<string, object?>(ActivityTags.LineNumber, lineNumber));
         }
 
         if (additionalTags is not null)
@@ -141,7 +141,7 @@ public static class Telemetry
         // type leaves both values on it.
         if (activityType != ActivityType.Unset)
         {
-            activity.AddTag("activity.type", activityType.ToString());
+            activity.AddTag(ActivityTags.ActivityType, activityType.ToString());
         }
     }
 
