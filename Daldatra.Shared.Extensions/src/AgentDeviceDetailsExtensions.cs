@@ -23,11 +23,11 @@ public static class AgentDeviceDetailsExtensions
 
   public static bool GetIsPrimaryDomainController(this AgentDeviceDetails deviceDetails)
   {
-    return HasDomainRole(deviceDetails, 5);
+    return HasDomainRole(deviceDetails, ComputerInventoryConstants.PrimaryDomainControllerRole);
   }
 
   public static bool GetIsSecondaryDomainController(this AgentDeviceDetails deviceDetails)
   {
-    return HasDomainRole(deviceDetails, 4);
+    return HasDomainRole(deviceDetails, ComputerInventoryConstants.SecondaryDomainControllerRole);
   }
 }
