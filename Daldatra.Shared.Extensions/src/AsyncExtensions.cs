@@ -6,9 +6,8 @@ public static class AsyncExtensions
   {
     try
     {
-      // A delay of -1 waits forever, so this completes only when ct is cancelled, surfacing as an
-      // exception.
-      await Task.Delay(-1, ct);
+      // An infinite delay completes only when ct is cancelled, surfacing as an exception.
+      await Task.Delay(Timeout.Infinite, ct);
     }
     catch
     {
