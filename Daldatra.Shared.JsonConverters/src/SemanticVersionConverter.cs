@@ -46,9 +46,9 @@ public class SemanticVersionConverter : JsonConverter
 
 	public override void WriteJson(JsonWriter writer, object? value, JsonSerializer serializer)
 	{
-		if (value is SemanticVersion)
+		if (value is SemanticVersion semanticVersion)
 		{
-			serializer.Serialize(writer, ((SemanticVersion)value).ToNormalizedString());
+			serializer.Serialize(writer, semanticVersion.ToNormalizedString());
 		}
 		else if (value is string stringValue)
 		{
