@@ -16,9 +16,9 @@ public static class SemanticVersionParser
 		{
 			return ver;
 		}
-		if (NuGetVersion.TryParse(stringVer, out var semVer))
+		if (NuGetVersion.TryParse(stringVer, out var ngVer))
 		{
-			return semVer;
+			return ngVer;
 		}
 		return null;
 	}
