@@ -2,9 +2,6 @@ using System;
 
 namespace Daldatra.Agent.Shared;
 
-/// <summary>
-/// Username and password travel in plain properties alongside the HideUser flag.
-/// </summary>
 public abstract class ASetAdminCredentials : ICommandModule
 {
     public CommandModuleType Type => CommandModuleType.SET_LOCALADMINCREDENTIALS;

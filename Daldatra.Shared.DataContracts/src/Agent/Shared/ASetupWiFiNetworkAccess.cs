@@ -2,9 +2,6 @@ using System;
 
 namespace Daldatra.Agent.Shared;
 
-/// <summary>
-/// IsOpen is a separate flag carried alongside Key for the network.
-/// </summary>
 public abstract class ASetupWiFiNetworkAccess : ICommandModule
 {
     public CommandModuleType Type => CommandModuleType.SET_WIFINETWORKCREDENTIALS;

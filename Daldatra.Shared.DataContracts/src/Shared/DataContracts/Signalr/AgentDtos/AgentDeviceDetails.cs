@@ -54,13 +54,8 @@ namespace Daldatra.Shared.DataContracts.Signalr.AgentDtos
         [DataMember]
         public int? DomainRole { get; init; }
 
-        /// <summary>
-        /// DomainRole is left out of this text, so two devices differing only there print
-        /// identically.
-        /// </summary>
         public override string ToString()
         {
-            // Null AgentVersion prints as an empty value rather than throwing.
             return $"DeviceId: {AgentDeviceId}, AgentVersion: {AgentVersion?.ToNormalizedString()}, DeviceName: {DeviceName}, HardwareIdentifier: {HardwareIdentifier}, IsOnline: {IsOnline}, LastUpdated: {LastUpdated}, Manufacturer: {Manufacturer}, OperatingSystemName: {OperatingSystemName}, RemoveFromIotHub: {RemoveFromIotHub}, SerialNumber: {SerialNumber}";
         }
     }

@@ -9,10 +9,6 @@ namespace Daldatra.Shared.DataContracts.Signalr.AgentDtos
     [DataContract]
     public class RestartRemoteControlRequest : StartRemoteControlRequest
     {
-        /// <summary>
-        /// The default empty list never survives construction, because required forces callers to
-        /// set it.
-        /// </summary>
         [DataMember]
         public required IEnumerable<string> ViewerIds { get; init; } = [];
     }

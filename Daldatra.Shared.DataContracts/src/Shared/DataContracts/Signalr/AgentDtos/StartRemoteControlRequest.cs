@@ -3,9 +3,6 @@ using System.Runtime.Serialization;
 
 namespace Daldatra.Shared.DataContracts.Signalr.AgentDtos
 {
-    /// <summary>
-    /// Every member is required, so object initializers fail to compile if any is omitted.
-    /// </summary>
     [DataContract]
     public class StartRemoteControlRequest
     {
