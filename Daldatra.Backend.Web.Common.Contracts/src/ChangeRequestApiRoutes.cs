@@ -27,10 +27,6 @@ public static class ChangeRequestApiRoutes
 
     public const string CommentOnChangeRequest = $"{ApiRoutes.Base}/{CommentOnChangeRequestHandler.BaseRoute}";
 
-    /// <summary>
-    /// GetAllDxHandler is named from this class's own using directives, so a handler with the same
-    /// name in another namespace must not be imported here.
-    /// </summary>
     public const string GetAllDx = $"{ApiRoutes.Base}/{GetAllDxHandler.BaseRoute}";
 
     public const string GetOpenCount = $"{ApiRoutes.Base}/{GetOpenCountHandler.BaseRoute}";

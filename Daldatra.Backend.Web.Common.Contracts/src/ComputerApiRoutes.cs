@@ -148,10 +148,6 @@ public static class ComputerApiRoutes
 
     public const string ResetEphemeralAgentCircuitBreaker = $"{ApiRoutes.Base}/computers/{{computerId}}/{ResetEphemeralAgentCircuitBreakerHandler.BaseRoute}";
 
-    /// <summary>
-    /// EventsHandler is named here although it is not a GetEventLog-style name. It resolves through
-    /// the using directives above.
-    /// </summary>
     public const string GetComputerEvents = $"{ApiRoutes.Base}/computers/{{computerId}}/{EventsHandler.BaseRoute}";
 
     public const string ResolveOnboardingOverridableTargetAssignments = $"{ApiRoutes.Base}/computers/{{computerId}}/{ResolveOnboardingOverridableTargetAssignmentsHandler.BaseRoute}";

@@ -24,10 +24,6 @@ public static class MaintenanceSessionApiRoutes
 {
     public const string GetAll = $"{ApiRoutes.Base}/{GetAllHandler.BaseRoute}";
 
-    /// <summary>
-    /// DxGetAllHandler here resolves from the MaintenanceSession namespace, not from
-    /// MaintenanceAction.
-    /// </summary>
     public const string DxGetAll = $"{ApiRoutes.Base}/{DxGetAllHandler.BaseRoute}";
     
     public const string Get = $"{ApiRoutes.Base}/{GetSessionHandler.BaseRoute}";

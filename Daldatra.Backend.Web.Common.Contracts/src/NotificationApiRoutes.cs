@@ -21,14 +21,7 @@ public static class NotificationApiRoutes
 
     public const string SilenceNotification = $"{ApiRoutes.Base}/{SilenceNotificationHandler.BaseRoute}";
     
-    /// <summary>
-    /// This uses GetSilencedNotificationsHandler, which the using directives above do not name by
-    /// namespace.
-    /// </summary>
     public const string GetSilencedNotificationsForUser = $"{ApiRoutes.Base}/{GetSilencedNotificationsHandler.BaseRoute}";
 
-    /// <summary>
-    /// RemoveSilencedNotificationHandler comes from the NotificationsCenter namespace.
-    /// </summary>
     public const string RemoveSilencedNotification = $"{ApiRoutes.Base}/{RemoveSilencedNotificationHandler.BaseRoute}";
 }
