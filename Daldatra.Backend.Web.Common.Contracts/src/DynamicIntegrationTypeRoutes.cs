@@ -11,8 +11,7 @@ using Daldatra.Backend.Web.Common.Handlers.V1.DynamicProviders.Update;
 namespace Daldatra.Backend.Web.Common.Contracts.V1;
 
 /// <summary>
-/// These routes take their paths from each handler's RouteTemplate. The private _base constant is
-/// declared but no route here uses it.
+/// These routes take their paths from each handler's RouteTemplate.
 /// </summary>
 public static class DynamicIntegrationTypeRoutes
 {

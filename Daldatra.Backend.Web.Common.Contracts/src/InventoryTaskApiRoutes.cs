@@ -8,8 +8,7 @@ using Daldatra.Backend.Web.Common.Handlers.V1.InventoryTask.DeleteLocal;
 namespace Daldatra.Backend.Web.Common.Contracts.V1;
 
 /// <summary>
-/// The private _base constant is declared but no route here uses it. Paths come from each handler's
-/// RouteTemplate.
+/// Paths come from each handler's RouteTemplate.
 /// </summary>
 public static class InventoryTaskApiRoutes
 {
