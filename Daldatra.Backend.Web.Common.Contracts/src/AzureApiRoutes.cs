@@ -21,17 +21,10 @@ public static class AzureApiRoutes
     public const string GetPartnerTenantCustomers = $"{ApiRoutes.Base}/azure/partner-tenant-customers/{{partnerPrincipalId}}";
     public const string GetPartnerTenantInfos = $"{ApiRoutes.Base}/azure/partner-tenant-infos";
 
-    /// <summary>
-    /// The path segment says "sync-users-from-azure-tenants", which differs from the member name,
-    /// so the string must be matched exactly.
-    /// </summary>
     public const string SyncAzureUsersForTenants = $"{ApiRoutes.Base}/azure/sync-users-from-azure-tenants";
 
     public const string PreconsentCustomerTenants = $"{ApiRoutes.Base}/azure/preconsent-customer-tenants";
 
-    /// <summary>
-    /// As with the users route, the path text differs from the member name.
-    /// </summary>
     public const string SyncAzureDetailsForTenants = $"{ApiRoutes.Base}/azure/sync-details-from-azure-tenants";
 
     public const string HandleTenantConsent = $"{ApiRoutes.Base}/azure/tenant-consented";

@@ -28,9 +28,6 @@ public static class PersonApiRoutes
 
     public const string Delete = $"{ApiRoutes.Base}/{DeletePersonHandler.BaseRoute}";
 
-    /// <summary>
-    /// The member is named Put and maps to PutPersonHandler, not to an Update-named handler.
-    /// </summary>
     public const string Put = $"{ApiRoutes.Base}/{PutPersonHandler.BaseRoute}";
 
     public const string Create = $"{ApiRoutes.Base}/{CreatePersonHandler.BaseRoute}";
