@@ -57,14 +57,14 @@ public class AgentVersionProvider( ISystemEnvironment environment, IFileVersionP
 			{
 				return OpResult.Fail<SemanticVersion>( "Failed to get agent file version." );
 			}
-			var versionJsonConversion = SemanticVersionParser.ParseVersionString(fileVersion);
-			if( versionJsonConversion is null )
+			var parsedVersion = SemanticVersionParser.ParseVersionString(fileVersion);
+			if( parsedVersion is null )
 			{
 				_logger.LogWarning( "Failed to parse agent file version: {fileVersion}", fileVersion );
 				return OpResult.Fail<SemanticVersion>( "Failed to parse agent file version." );
 			}
 
-			return OpResult.Ok( versionJsonConversion );
+			return OpResult.Ok( parsedVersion );
 		}
 		catch( Exception ex )
 		{
