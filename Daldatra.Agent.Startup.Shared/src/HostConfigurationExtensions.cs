@@ -60,14 +60,14 @@ public static class HostConfigurationExtensions
 
 		// Settings files are read from the startup directory when one is known, falling back to
 		// the app base directory.
-		var aspireDevExportDir = SystemEnvironment.Instance.StartupDirectory ?? AppContext.BaseDirectory;
+		var settingsDirectory = SystemEnvironment.Instance.StartupDirectory ?? AppContext.BaseDirectory;
 		var logPath = Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.CommonApplicationData ), "DaldaTra", "Logs" );
 		// Later sources override earlier ones: the environment JSON overrides the base JSON, then
 		// DALDATRA_AGENT_ variables, then the in-memory log path, which always wins over any file
 		// or variable value.
 		var configuration = builder.Configuration
-			.AddJsonFile( Path.Join( aspireDevExportDir, "appsettings.json" ), true, true )
-			.AddJsonFile( Path.Join( aspireDevExportDir, $"appsettings.{builder.Environment.EnvironmentName}.json" ), true, true )
+			.AddJsonFile( Path.Join( settingsDirectory, "appsettings.json" ), true, true )
+			.AddJsonFile( Path.Join( settingsDirectory, $"appsettings.{builder.Environment.EnvironmentName}.json" ), true, true )
 			.AddEnvironmentVariables( "DALDATRA_AGENT_" )
 			.AddInMemoryCollection(
 			[
