@@ -104,13 +104,13 @@ public static class HostConfigurationExtensions
 				// Events that carry a FromPipeHostPID value go to a separate PSPipeHostLog file;
 				// events without it go to Log.clef. With a limit of two sinks, only these two
 				// files stay open.
-				var build = string.IsNullOrWhiteSpace( pipePid );
+				var hasNoPipeHostPid = string.IsNullOrWhiteSpace( pipePid );
 
 				// The file is shared so several agent processes can write to it. Files roll daily
 				// or at 10 MB, and are deleted after 7 days or beyond 31 files, whichever comes
 				// first.
 				wt.File( new CompactJsonFormatter(),
-						build
+						hasNoPipeHostPid
 							? Path.Combine( loggingOptions.LogPath, "Log.clef" )
 							: Path.Combine( loggingOptions.LogPath, "PSPipeHostLog.clef" ),
 						rollingInterval: RollingInterval.Day,
