@@ -18,8 +18,7 @@ internal class InMemoryConfigurationSource : IInMemoryConfigurationSource, IConf
 
     public InMemoryConfigurationSource(string jsonSource)
     {
-        var json = JsonNode.Parse(jsonSource)?.AsObject() ?? throw new ArgumentException("The provided JSON source is not a valid JSON object.");
-        _backingSource = json;
+        _backingSource = JsonNode.Parse(jsonSource)?.AsObject() ?? throw new ArgumentException("The provided JSON source is not a valid JSON object.");
     }
 
     internal event EventHandler? SourceChanged;
