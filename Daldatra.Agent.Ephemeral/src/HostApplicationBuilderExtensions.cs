@@ -38,8 +38,6 @@ public static class HostApplicationBuilderExtensions
         appBuilder.Services.Configure<PowerShellExecutionHostPoolOptions>(
             appBuilder.Configuration.GetSection("PowerShellExecutionHostPool"));
 
-        // The pipeline names registered here are the keys AgentInstaller and the host pool look
-        // up, so renaming one means renaming it at the lookup too.
         appBuilder.Services
             .AddSingleton<IPowerShellScriptStore, PowerShellScriptStore>()
             .AddTransient<IPowerShellExecutionHost, PowerShellExecutionHost>()
@@ -49,8 +47,8 @@ public static class HostApplicationBuilderExtensions
             .AddHostedService<IPowerShellExecutionHostPool, PowerShellExecutionHostPool>()
             .AddTransient<IEphemeralAgentRPC, EphemeralAgentRPCHandler>()
             .AddHostedService<IPowerShellExecutionService, PowerShellExecutionService>()
-            .AddResiliencePipeline("AgentInstallerFileCopyPolicy", AgentInstallerFileCopyPolicy.BuildPolicy)
-            .AddResiliencePipeline("AgentPowershellExecutionHostInitPolicy", AgentPowershellExecutionHostInitPolicy.BuildPolicy)
+            .AddResiliencePipeline(AgentInstallerFileCopyPolicy.Key, AgentInstallerFileCopyPolicy.BuildPolicy)
+            .AddResiliencePipeline(AgentPowershellExecutionHostInitPolicy.Key, AgentPowershellExecutionHostInitPolicy.BuildPolicy)
             .AddResilienceEnricher();
 
         return appBuilder;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.ServiceProcess;
 using System.Threading.Tasks;
 using Daldatra.Agent.Configuration.Options;
+using Daldatra.Agent.Ephemeral.Resilience;
 using Daldatra.Shared.Abstractions.Device.FileSystem;
 using Daldatra.Shared.Abstractions.Device.Processes;
 using Daldatra.Shared.Abstractions.Device.Windows;
@@ -168,7 +169,7 @@ internal class AgentInstaller : IAgentInstaller
         _logger.LogInformation("Service stopped successfully.");
 
         var binPath = Path.Combine(_ephemeralOptions.Value.TormetixScriptPath, _ephemeralExeName);
-        var copyPipeline = _resiliencePipelineProvider.GetPipeline("AgentInstallerFileCopyPolicy");
+        var copyPipeline = _resiliencePipelineProvider.GetPipeline(AgentInstallerFileCopyPolicy.Key);
         // The copy runs through the "AgentInstallerFileCopyPolicy" pipeline and is cancelled if
         // the host begins stopping.
         await copyPipeline.ExecuteAsync(_ =>
@@ -293,7 +294,7 @@ internal class AgentInstaller : IAgentInstaller
         _logger.LogWarning("Agent Update failsafe triggered. Reverting to backup.");
 
         // Replace agent binary with backup
-        var copyPipeline = _resiliencePipelineProvider.GetPipeline("AgentInstallerFileCopyPolicy");
+        var copyPipeline = _resiliencePipelineProvider.GetPipeline(AgentInstallerFileCopyPolicy.Key);
         await copyPipeline.ExecuteAsync(_ =>
         {
             _fileSystem.File.Move(sourceFileName: state.BackupPath, destFileName: state.TargetAgentPath, overwrite: true);
