@@ -144,14 +144,14 @@ public class MemoryBackedCircularBuffer<T> : IEnumerable<T> where T : IMemoryPac
         // New bytes go straight after the previous item, which keeps the ring contiguous; free
         // space is only ever counted, never located.
         var previousItem = _partitions[_headIndex - 1];
-        var secondPageNullability = previousItem.SecondPage is null;
+        var previousItemUnwrapped = previousItem.SecondPage is null;
         var firstArea = previousItem.FirstPage;
         var secondArea = previousItem.SecondPage;
         // Room left before the physical end of the array, measured from the end of the previous
         // item's first area.
         var availableSpace = _capacityInBytes - firstArea.EndOffset;
 
-        if (secondPageNullability && dataLength <= availableSpace)
+        if (previousItemUnwrapped && dataLength <= availableSpace)
         {
             var slice = _buffer.Slice(firstArea.EndOffset, data.Length);
             var destination = slice.Span;
@@ -165,11 +165,11 @@ public class MemoryBackedCircularBuffer<T> : IEnumerable<T> where T : IMemoryPac
         // lower down; either way the new item starts there without splitting.
         if (availableSpace == 0)
         {
-            var slice = secondPageNullability ? _buffer : _buffer.Slice(secondArea!.EndOffset, dataLength);
+            var slice = previousItemUnwrapped ? _buffer : _buffer.Slice(secondArea!.EndOffset, dataLength);
             var destination = slice.Span;
             data.CopyTo(destination);
             var indexToReturn = IncrementHeadAndAdjustMetrics(dataLength);
-            _partitions.Add(indexToReturn, new ItemMemoryInfo(new MemoryArea(secondPageNullability ? 0 : secondArea!.EndOffset, dataLength)));
+            _partitions.Add(indexToReturn, new ItemMemoryInfo(new MemoryArea(previousItemUnwrapped ? 0 : secondArea!.EndOffset, dataLength)));
             return indexToReturn;
         }
 
