@@ -36,9 +36,9 @@ public class PowerShellScriptStore : IPowerShellScriptStore
                         throw new FileLoadException($"Failure to load internal Powershell script {resourceName}!");
                     }
 
-                    using var ms = new StreamReader(resourceStream);
+                    using var reader = new StreamReader(resourceStream);
                     {
-                        var script = await ms.ReadToEndAsync();
+                        var script = await reader.ReadToEndAsync();
 
                         // Reading the script consumed the stream; rewinding lets the hash cover
                         // the same bytes.
