@@ -218,10 +218,10 @@ public class PowerShellExecutionHost : IPowerShellExecutionHost, IAsyncDisposabl
         _logger.LogInformation("Sending script to PSPipeHost {PipeHostPID}...", PipeHostPID);
 
         // pair top-level cancellation stuff to this method
-        using var pairedCancellationToken = PairHostCancelTo(startInvocationCancellationToken);
+        using var pairedCancellation = PairHostCancelTo(startInvocationCancellationToken);
 
         LastUsedAt = DateTime.UtcNow;
-        await SendScriptToPipeHostAsync(cliXmlParams, script, pairedCancellationToken.Token);
+        await SendScriptToPipeHostAsync(cliXmlParams, script, pairedCancellation.Token);
 
         _logger.LogInformation("Sent script to PSPipeHost {PipeHostPID}. Starting reader task.", PipeHostPID);
         IsRunningPowershell = true;
@@ -405,14 +405,14 @@ public class PowerShellExecutionHost : IPowerShellExecutionHost, IAsyncDisposabl
         try
         {
             using var timeoutCancellation = new CancellationTokenSource(timeout);
-            using var cancellationToken = CancellationTokenSource.CreateLinkedTokenSource(token, timeoutCancellation.Token);
+            using var linkedCancellation = CancellationTokenSource.CreateLinkedTokenSource(token, timeoutCancellation.Token);
 
             using var writer = new AsyncBinaryWriter(_pipeServer, Encoding.UTF8, true);
-            await writer.WriteAsync((byte)PSPipeHostRequestHeaderType.Ping, cancellationToken.Token);
+            await writer.WriteAsync((byte)PSPipeHostRequestHeaderType.Ping, linkedCancellation.Token);
 
             using var reader = new AsyncBinaryReader(_pipeServer, Encoding.UTF8, true);
             // A single Ready status byte is the expected reply. Any other byte fails the ping.
-            var pong = await reader.ReadByteAsync(cancellationToken.Token);
+            var pong = await reader.ReadByteAsync(linkedCancellation.Token);
             if (pong == (byte)PowershellHostStatusCode.Ready)
             {
                 return OpResult.Ok();
