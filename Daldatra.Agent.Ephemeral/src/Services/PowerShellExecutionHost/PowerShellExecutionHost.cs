@@ -456,12 +456,12 @@ public class PowerShellExecutionHost : IPowerShellExecutionHost, IAsyncDisposabl
             {
                 // The Quit byte and the wait for exit share one timeout, which defaults to one
                 // second. A failed result sends the code to the forced kill below.
-                var killPipe = await RequestPipeHostExitAndWaitAsync();
+                var exitResult = await RequestPipeHostExitAndWaitAsync();
                 await Task.Delay(TimeSpan.FromMilliseconds(100)); // send some time for logs to be written before watcher is closed.
 
-                if (!killPipe.IsSuccess)
+                if (!exitResult.IsSuccess)
                 {
-                    _logger.LogWarning("PSPipeHost({PipeHostPID}) graceful shutdown of pipe failed. Will forcefully kill process Reason:'{Reason}'.", PipeHostPID, killPipe.Reason);
+                    _logger.LogWarning("PSPipeHost({PipeHostPID}) graceful shutdown of pipe failed. Will forcefully kill process Reason:'{Reason}'.", PipeHostPID, exitResult.Reason);
                     // The process id is held as uint and cast unchecked to int. Killing the entire
                     // tree also ends any child processes the helper started. A helper that has
                     // already exited is not looked up, as the lookup would throw.
