@@ -111,7 +111,7 @@ public class PowerShellExecutionHost : IPowerShellExecutionHost, IAsyncDisposabl
             using var _ = _logger.BeginScope("PSPipeHost({PipeHostPID})", PipeHostPID);
             try
             {
-                _logger.LogDebug($"StdOutReader subscribed.");
+                _logger.LogDebug("StdOutReader subscribed.");
                 using var reader = _pipeHost.OpenStandardOutputReader();
                 try
                 {
@@ -126,7 +126,7 @@ public class PowerShellExecutionHost : IPowerShellExecutionHost, IAsyncDisposabl
                             continue;
                         }
                         lock (accumulatedOutput) accumulatedOutput.AppendLine(line);
-                        _logger.LogDebug($"StdOutReader: {{Line}}", line);
+                        _logger.LogDebug("StdOutReader: {Line}", line);
                     }
                 }
                 catch
@@ -135,7 +135,7 @@ public class PowerShellExecutionHost : IPowerShellExecutionHost, IAsyncDisposabl
                 }
                 finally
                 {
-                    _logger.LogInformation($"StdOutReader exited.");
+                    _logger.LogInformation("StdOutReader exited.");
                 }
             }
             catch
@@ -265,13 +265,13 @@ public class PowerShellExecutionHost : IPowerShellExecutionHost, IAsyncDisposabl
                     try
                     {
                         // assuming we got the continuation header, the next string should be present immediately
-                        _logger.LogDebug($"Output continuation header received. Attempting payload read with short timeout...");
+                        _logger.LogDebug("Output continuation header received. Attempting payload read with short timeout...");
                         payload = await reader.ReadStringAsync(payloadReadCts.Token);
                     }
                     catch (Exception ex) when (payloadReadCts.IsCancellationRequested)
                     {
                         // payload read timeout == fatal exception
-                        _logger.LogError(ex, $"Payload read failed due to read-timeout.");
+                        _logger.LogError(ex, "Payload read failed due to read-timeout.");
                         throw;
                     }
                     finally
@@ -291,14 +291,14 @@ public class PowerShellExecutionHost : IPowerShellExecutionHost, IAsyncDisposabl
                         // Indexes start at 0 for each script and go up by one per chunk, so
                         // consumers can check the order.
                         await outputChannel.WriteAsync(new PowershellHostOutputContent(nextOutputIndex++, payload), _cancellation.Token);
-                        _logger.LogDebug($"Output of {{OutputLength}} written to channel.", payload.Length);
+                        _logger.LogDebug("Output of {OutputLength} written to channel.", payload.Length);
                         LastOutputAt = DateTime.UtcNow;
                     }
                     continue;
                 }
                 else if (responseStatus == (byte)ScriptResponseStatus.RequestClose)
                 {
-                    _logger.LogDebug($"Indicated entire output has been sent & script execution is complete.");
+                    _logger.LogDebug("Indicated entire output has been sent & script execution is complete.");
                     break;
                 }
                 else
