@@ -346,14 +346,14 @@ public partial class RemoteRegistryProvider : IRemoteRegistryProvider
     private static KeyPathParts GetPathParts(string fullKeyPath)
     {
         var fullPathParts = fullKeyPath.Split(@"\", StringSplitOptions.RemoveEmptyEntries);
-        if (!TryGetHive(fullPathParts[0], out var hivish))
+        if (!TryGetHive(fullPathParts[0], out var hive))
         {
             throw new ArgumentException($"Invalid registry key path: {fullKeyPath}");
         }
 
         var subKeyParts = fullPathParts.Skip(1).ToArray();
 
-        return new(hivish.Value, fullPathParts, subKeyParts);
+        return new(hive.Value, fullPathParts, subKeyParts);
     }
 
     /// <summary>
