@@ -25,10 +25,10 @@ public partial class RemoteRegistryProvider : IRemoteRegistryProvider
     private IRegistryAccessor _registryAccessor;
     private ILogger<RemoteRegistryProvider> _logger;
 
-    public RemoteRegistryProvider(IRegistryAccessor _registryAccessor, ILogger<RemoteRegistryProvider> _logger)
+    public RemoteRegistryProvider(IRegistryAccessor registryAccessor, ILogger<RemoteRegistryProvider> logger)
     {
-        this._registryAccessor = _registryAccessor;
-        this._logger = _logger;
+        this._registryAccessor = registryAccessor;
+        this._logger = logger;
     }
 
     public RegistryKeyDto CreateSubKey(RegistryViewDto registryView, string parentKeyPath, string subKeyName)
