@@ -33,10 +33,10 @@ public partial class RemoteRegistryProvider : IRemoteRegistryProvider
 
     public RegistryKeyDto CreateSubKey(RegistryViewDto registryView, string parentKeyPath, string subKeyName)
     {
-        using var parentKeyDto = OpenRegistryKey(registryView, parentKeyPath, writable: true);
-        using var subKeyDto = parentKeyDto.CreateSubKey(subKeyName);
+        using var parentKey = OpenRegistryKey(registryView, parentKeyPath, writable: true);
+        using var subKey = parentKey.CreateSubKey(subKeyName);
 
-        return CreateKeyDto(subKeyDto);
+        return CreateKeyDto(subKey);
     }
 
     public void DeleteKey(
@@ -52,17 +52,17 @@ public partial class RemoteRegistryProvider : IRemoteRegistryProvider
         }
         var parentKeyPath = string.Join('\\', keyPathParts.FullPathParts[..^1]);
 
-        using var parentKeyDto = OpenRegistryKey(registryView, parentKeyPath, writable: true) ?? throw new InvalidOperationException($"Parent key not found: {parentKeyPath}");
+        using var parentKey = OpenRegistryKey(registryView, parentKeyPath, writable: true) ?? throw new InvalidOperationException($"Parent key not found: {parentKeyPath}");
         // Recursive delete removes the whole subtree; the non-recursive path fails when the key
         // still has subkeys. With throwIfSubKeyMissing false, a key that is not there is skipped
         // silently.
         if (recursive)
         {
-            parentKeyDto.DeleteSubKeyTree(keyPathParts.SubKeyParts.Last(), throwIfSubKeyMissing);
+            parentKey.DeleteSubKeyTree(keyPathParts.SubKeyParts.Last(), throwIfSubKeyMissing);
         }
         else
         {
-            parentKeyDto.DeleteSubKey(keyPathParts.SubKeyParts.Last(), throwIfSubKeyMissing);
+            parentKey.DeleteSubKey(keyPathParts.SubKeyParts.Last(), throwIfSubKeyMissing);
         }
     }
 
@@ -90,30 +90,30 @@ public partial class RemoteRegistryProvider : IRemoteRegistryProvider
 
     public IEnumerable<RegistryKeyDto> GetSubKeys(RegistryViewDto registryView, string fullKeyPath)
     {
-        using var registryKeyDto = OpenRegistryKey(registryView, fullKeyPath, writable: false);
+        using var registryKey = OpenRegistryKey(registryView, fullKeyPath, writable: false);
 
         var subKeys = new List<RegistryKeyDto>();
 
         // Subkeys that vanish or cannot be opened, for example because access is denied, are
         // logged and skipped, so the listing still returns the rest.
-        foreach (var subKeyName in registryKeyDto.GetSubKeyNames())
+        foreach (var subKeyName in registryKey.GetSubKeyNames())
         {
             try
             {
-                using var subKeyDto = registryKeyDto.OpenSubKey(subKeyName);
-                if (subKeyDto is null)
+                using var subKey = registryKey.OpenSubKey(subKeyName);
+                if (subKey is null)
                 {
                     _logger.LogWarning("Subkey not found: {SubKeyName}", subKeyName);
                     continue;
                 }
 
-                var keyInfo = CreateKeyDto(subKeyDto);
+                var keyInfo = CreateKeyDto(subKey);
                 subKeys.Add(keyInfo);
             }
             catch (Exception e)
             {
                 _logger.LogError(e, "Error while opening subkey.  Parent Key: {ParentKeyName}.  Subkey: {SubKeyName}",
-                    registryKeyDto.Name, subKeyName);
+                    registryKey.Name, subKeyName);
                 continue;
             }
         }
@@ -123,15 +123,15 @@ public partial class RemoteRegistryProvider : IRemoteRegistryProvider
 
     public IEnumerable<RegistryValueDto> GetValues(RegistryViewDto registryView, string fullKeyPath)
     {
-        using var registryKeyDto = OpenRegistryKey(registryView, fullKeyPath, writable: false);
+        using var registryKey = OpenRegistryKey(registryView, fullKeyPath, writable: false);
 
-        var valueNames = registryKeyDto.GetValueNames();
+        var valueNames = registryKey.GetValueNames();
         var valueInfos = new List<RegistryValueDto>();
 
         foreach (var valueName in valueNames)
         {
-            var valueObj = registryKeyDto.GetValue(valueName);
-            var valueKind = registryKeyDto.GetValueKind(valueName);
+            var valueObj = registryKey.GetValue(valueName);
+            var valueKind = registryKey.GetValueKind(valueName);
             if (TryGetValueDto(valueName, valueKind, valueObj, fullKeyPath, out var valueDto))
             {
                 valueInfos.Add(valueDto);
@@ -150,63 +150,63 @@ public partial class RemoteRegistryProvider : IRemoteRegistryProvider
         }
         var parentPath = string.Join('\\', keyToRenameParts.FullPathParts[..^1]);
 
-        using var parentKeyDto = OpenRegistryKey(registryView, parentPath, writable: true)!;
+        using var parentKey = OpenRegistryKey(registryView, parentPath, writable: true)!;
 
         // The name check ignores case, matching how the registry compares key names; without it
         // CreateSubKey would open the existing key and the copy would merge into it.
-        if (parentKeyDto.GetSubKeyNames().Any(x => x.Equals(newKeyName, StringComparison.OrdinalIgnoreCase)))
+        if (parentKey.GetSubKeyNames().Any(x => x.Equals(newKeyName, StringComparison.OrdinalIgnoreCase)))
         {
             throw new ArgumentException("A key with the same name already exists.", nameof(newKeyName));
         }
 
         // The key being renamed must be opened before the new key is created, so a missing source
         // path throws before anything is written.
-        using var existingKeyDto = OpenRegistryKey(registryView, fullKeyPath, writable: true);
+        using var existingKey = OpenRegistryKey(registryView, fullKeyPath, writable: true);
         // Create the new key beneath the parent
-        using var newKeyDto = parentKeyDto.CreateSubKey(newKeyName, writable: true);
+        using var newKey = parentKey.CreateSubKey(newKeyName, writable: true);
 
         // Rename is copy-then-delete, because the registry API here offers no rename; a failed
         // copy removes the half-built new key and rethrows, leaving the original untouched.
         try
         {
             // Copy everything from existing key
-            CopyKeyRecursively(existingKeyDto!, newKeyDto);
+            CopyKeyRecursively(existingKey!, newKey);
         }
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error while renaming key.  Parent Key: {ParentKeyName}.  Old Key: {OldKeyName}.  New Key: {NewKeyName}",
-                parentKeyDto.Name, fullKeyPath, newKeyName);
-            parentKeyDto.DeleteSubKeyTree(newKeyName, throwOnMissingSubKey: false);
+                parentKey.Name, fullKeyPath, newKeyName);
+            parentKey.DeleteSubKeyTree(newKeyName, throwOnMissingSubKey: false);
             throw;
         }
 
         // Delete the existing key
-        parentKeyDto.DeleteSubKeyTree(keyToRenameParts.SubKeyParts.Last());
+        parentKey.DeleteSubKeyTree(keyToRenameParts.SubKeyParts.Last());
     }
 
     public void RenameValue(RegistryViewDto registryView, string fullKeyPath, string valueName, string newValueName)
     {
         // Open key for read/write
-        using var registryKeyDto = OpenRegistryKey(registryView, fullKeyPath, writable: true);
+        using var registryKey = OpenRegistryKey(registryView, fullKeyPath, writable: true);
 
         // As for keys, the name check ignores case; a taken name, the value's own included, would
         // be overwritten and then deleted below.
-        if (registryKeyDto.GetValueNames().Any(x => x.Equals(newValueName, StringComparison.OrdinalIgnoreCase)))
+        if (registryKey.GetValueNames().Any(x => x.Equals(newValueName, StringComparison.OrdinalIgnoreCase)))
         {
             throw new ArgumentException("A value with the same name already exists.", nameof(newValueName));
         }
 
-        var valueKind = registryKeyDto.GetValueKind(valueName);
+        var valueKind = registryKey.GetValueKind(valueName);
         // A null read is replaced by an empty value of the same kind, so SetValue gets data that
         // matches the kind instead of failing on null.
-        var valueData = registryKeyDto.GetValue(valueName) ?? GetDefaultValue(valueKind);
+        var valueData = registryKey.GetValue(valueName) ?? GetDefaultValue(valueKind);
 
         // The new value is written before the old one is deleted, so a failed write keeps the
         // original.
-        registryKeyDto.SetValue(newValueName, valueData, valueKind);
+        registryKey.SetValue(newValueName, valueData, valueKind);
 
         // Delete the existing value
-        registryKeyDto.DeleteValue(valueName);
+        registryKey.DeleteValue(valueName);
     }
 
     /// <summary>
@@ -218,7 +218,7 @@ public partial class RemoteRegistryProvider : IRemoteRegistryProvider
             [EnumeratorCancellation] CancellationToken cancellationToken)
     {
         // Search always uses the 64-bit view, whatever view the other calls use.
-        using var startKeyDto = OpenRegistryKey(
+        using var startKey = OpenRegistryKey(
                 RegistryViewDto.Registry64,
                 requestDto.StartKeyPath,
                 writable: false)
@@ -226,7 +226,7 @@ public partial class RemoteRegistryProvider : IRemoteRegistryProvider
 
         // We'll yield from a synchronous enumerator in small increments
         // to avoid overloading the thread, so we can do iterative streaming:
-        foreach (var result in SearchRegistryImpl(requestDto, startKeyDto))
+        foreach (var result in SearchRegistryImpl(requestDto, startKey))
         {
             // Cancellation is checked only between results, so a subtree that yields nothing is
             // walked to its end before the token is seen.
@@ -251,28 +251,28 @@ public partial class RemoteRegistryProvider : IRemoteRegistryProvider
         object value,
         RegistryValueKindDto valueKind)
     {
-        using var registryKeyDto = OpenRegistryKey(registryView, fullKeyPath, writable: true);
+        using var registryKey = OpenRegistryKey(registryView, fullKeyPath, writable: true);
         // Each kind is accepted only with its matching CLR type, for example DWord needs an int
         // and QWord a long; a boxed long for DWord falls to the default branch and throws.
         switch (valueKind)
         {
             case RegistryValueKindDto.String when value is string stringValue:
-                registryKeyDto.SetValue(valueName, stringValue, global::Microsoft.Win32.RegistryValueKind.String);
+                registryKey.SetValue(valueName, stringValue, global::Microsoft.Win32.RegistryValueKind.String);
                 break;
             case RegistryValueKindDto.ExpandString when value is string expandedStringValue:
-                registryKeyDto.SetValue(valueName, expandedStringValue, global::Microsoft.Win32.RegistryValueKind.ExpandString);
+                registryKey.SetValue(valueName, expandedStringValue, global::Microsoft.Win32.RegistryValueKind.ExpandString);
                 break;
             case RegistryValueKindDto.Binary when value is byte[] binaryValue:
-                registryKeyDto.SetValue(valueName, binaryValue, global::Microsoft.Win32.RegistryValueKind.Binary);
+                registryKey.SetValue(valueName, binaryValue, global::Microsoft.Win32.RegistryValueKind.Binary);
                 break;
             case RegistryValueKindDto.DWord when value is int dwordValue:
-                registryKeyDto.SetValue(valueName, dwordValue, global::Microsoft.Win32.RegistryValueKind.DWord);
+                registryKey.SetValue(valueName, dwordValue, global::Microsoft.Win32.RegistryValueKind.DWord);
                 break;
             case RegistryValueKindDto.MultiString when value is string[] multiStringValue:
-                registryKeyDto.SetValue(valueName, multiStringValue, global::Microsoft.Win32.RegistryValueKind.MultiString);
+                registryKey.SetValue(valueName, multiStringValue, global::Microsoft.Win32.RegistryValueKind.MultiString);
                 break;
             case RegistryValueKindDto.QWord when value is long qwordValue:
-                registryKeyDto.SetValue(valueName, qwordValue, global::Microsoft.Win32.RegistryValueKind.QWord);
+                registryKey.SetValue(valueName, qwordValue, global::Microsoft.Win32.RegistryValueKind.QWord);
                 break;
             default:
                 throw new RegistryValueDataTypeException(
@@ -372,8 +372,8 @@ public partial class RemoteRegistryProvider : IRemoteRegistryProvider
 
     private RegistryKeyDto CreateBaseKeyDto(RegistryHive hive, RegistryView view)
     {
-        using var registryKeyDto = _registryAccessor.OpenBaseKey(hive, view);
-        return CreateKeyDto(registryKeyDto);
+        using var registryKey = _registryAccessor.OpenBaseKey(hive, view);
+        return CreateKeyDto(registryKey);
     }
 
     /// <summary>
@@ -391,17 +391,17 @@ public partial class RemoteRegistryProvider : IRemoteRegistryProvider
         var registryViewConverted = (RegistryView)registryView;
         var keyPathParts = GetPathParts(fullPath);
 
-        var keyDto = _registryAccessor.OpenBaseKey(keyPathParts.Hive, registryViewConverted);
+        var baseKey = _registryAccessor.OpenBaseKey(keyPathParts.Hive, registryViewConverted);
 
         // With no subkey parts, the base key is returned without disposing it, because the caller
         // now owns it.
         if (keyPathParts.SubKeyParts.Length == 0)
         {
-            return keyDto;
+            return baseKey;
         }
 
-        using var _keyDto = keyDto;
-        return _keyDto.OpenSubKey(keyPathParts.SubKeyPath, writable: writable)
+        using var disposedBaseKey = baseKey;
+        return disposedBaseKey.OpenSubKey(keyPathParts.SubKeyPath, writable: writable)
             ?? throw new InvalidOperationException($"Registry key not found: {fullPath}");
     }
 
