@@ -86,11 +86,9 @@ public class ProcessManager : IProcessManager
 
     public IProcess[] GetProcessesByName(string processName)
     {
-        var result = Process.GetProcessesByName(processName)
+        return Process.GetProcessesByName(processName)
             .Select(p => new ProcessWrapper(p))
             .ToArray();
-        
-        return result;
     }
 
     /// <summary>
