@@ -60,7 +60,7 @@ public static class IHostApplicationBuilderExtensions
 
         appBuilder.Services.AddHttpClient<IBackendApiClient, BackendApiClient>();
         appBuilder.Services
-            .AddResiliencePipeline("EphemeralReconnectPolicy", EphemeralReconnectPolicy.BuildPolicy)
+            .AddResiliencePipeline(EphemeralReconnectPolicy.Key, EphemeralReconnectPolicy.BuildPolicy)
             .AddResilienceEnricher();
 
 
@@ -105,7 +105,7 @@ public static class IHostApplicationBuilderExtensions
         svc.AddSingleton<IHardwareIdentifier, HardwareIdentifier>();
         svc.AddSingleton<ISystemDetailsProvider, SystemDetailsProvider>();
         svc.AddSingleton<IFailedUpdatesManager, FailedUpdatesManager>();
-        svc.AddResiliencePipeline("PersistentAgentInstallerIoPolicy", c => PersistentAgentInstallerIoPolicy.BuildPolicy(c))
+        svc.AddResiliencePipeline(PersistentAgentInstallerIoPolicy.Key, c => PersistentAgentInstallerIoPolicy.BuildPolicy(c))
             .AddResilienceEnricher();
         return appBuilder;
     }

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Daldatra.Agent.Configuration.Options;
 using Daldatra.Agent.Ephemeral.Services;
 using Daldatra.Agent.Persistent.Constants;
+using Daldatra.Agent.Persistent.Resilience;
 using Daldatra.Agent.Startup.Shared.Services;
 using Daldatra.Shared.Configuration.InMemory;
 using Daldatra.Shared.Constants;
@@ -56,7 +57,7 @@ public class EphemeralConnectionManager : BackgroundService {
             try {
                 // The static lambda takes this through state, so no closure is allocated for each
                 // retry. A false result means the backend refused this agent for good.
-                var shouldContinue = await _resilienceProvider.GetPipeline("EphemeralReconnectPolicy").ExecuteAsync(static async (self, ct) => {
+                var shouldContinue = await _resilienceProvider.GetPipeline(EphemeralReconnectPolicy.Key).ExecuteAsync(static async (self, ct) => {
                     return await self.StartEphemeralConnection(ct);
                 },
                 state: this,

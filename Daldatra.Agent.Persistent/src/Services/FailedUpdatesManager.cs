@@ -2,6 +2,7 @@
 
 using System.IO.Abstractions;
 using System.Text.Json;
+using Daldatra.Agent.Persistent.Resilience;
 using Daldatra.Agent.Persistent.Updates;
 using Daldatra.Shared.Abstractions.Device.Extensions;
 using Microsoft.Extensions.Logging;
@@ -34,7 +35,7 @@ internal class FailedUpdatesManager : IFailedUpdatesManager {
         try {
             // Runs inside the IO resilience pipeline, so transient file errors may be retried
             // before the outer catch allows the update.
-            return await _resilienceProvider.GetPipeline("PersistentAgentInstallerIoPolicy").ExecuteAsync(async (ct) => {
+            return await _resilienceProvider.GetPipeline(PersistentAgentInstallerIoPolicy.Key).ExecuteAsync(async (ct) => {
                 _logger.LogInformation("Checking if remote hash has already failed.");
                 if (!_fileSystem.File.Exists(PathHelpers.FailedUpdatesFilePath)) {
                     _logger.LogInformation("No failed updates file found.  Continuing with update check.");
@@ -73,7 +74,7 @@ internal class FailedUpdatesManager : IFailedUpdatesManager {
 
     public async Task MarkUpdateAsFailed(string sha256BinaryHash, CancellationToken cancellationToken) {
         try {
-            await _resilienceProvider.GetPipeline("PersistentAgentInstallerIoPolicy").ExecuteAsync(async (ct) => {
+            await _resilienceProvider.GetPipeline(PersistentAgentInstallerIoPolicy.Key).ExecuteAsync(async (ct) => {
                 _logger.LogInformation("Marking update as failed.  Hash: {BinaryHash}", sha256BinaryHash);
                 var failedUpdatesDictionary = await GetFailureList();
 

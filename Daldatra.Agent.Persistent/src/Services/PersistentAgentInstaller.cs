@@ -1,6 +1,7 @@
 using System.Security.Cryptography;
 using CommunityToolkit.Mvvm.ComponentModel;
 using DotNext.Threading;
+using Daldatra.Agent.Persistent.Resilience;
 using Daldatra.Shared.Abstractions.Device.FileSystem;
 using Daldatra.Shared.Abstractions.Device.Windows;
 using Daldatra.Shared.Abstractions.Device.Windows.Threading;
@@ -130,7 +131,7 @@ internal class PersistentAgentInstaller : IPersistentAgentInstaller
             // Kill all agent processes that aren't the current process being used as the installer
             StopAgentProcesses(cancellationToken);
 
-            var pipeline = _resilienceProvider.GetPipeline("PersistentAgentInstallerIoPolicy");
+            var pipeline = _resilienceProvider.GetPipeline(PersistentAgentInstallerIoPolicy.Key);
 
             // Make a backup of the exe
             await CreateBackupExe(effectiveExePath, pipeline, cancellationToken);
@@ -349,7 +350,7 @@ internal class PersistentAgentInstaller : IPersistentAgentInstaller
             {
                 _logger.LogInformation("Restoring agent EXE from backup.");
 
-                var pipeline = _resilienceProvider.GetPipeline("PersistentAgentInstallerIoPolicy");
+                var pipeline = _resilienceProvider.GetPipeline(PersistentAgentInstallerIoPolicy.Key);
 
                 await pipeline.ExecuteAsync(ct =>
                 {
