@@ -392,7 +392,7 @@ internal class PersistentAgentInstaller : IPersistentAgentInstaller
 
             // Only the 32-bit view under Wow6432Node is searched. The method stops at the first
             // entry whose DisplayName contains the agent name.
-            using var x64UninstallKey = _registryAccessor.LocalMachine.OpenSubKey("""Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall""", false);
+            using var x64UninstallKey = _registryAccessor.LocalMachine.OpenSubKey(PathHelpers.UninstallRegistryKeyPath, false);
             if (x64UninstallKey is null)
             {
                 _logger.LogCritical("The uninstall key could not be found in the registry.  Manual intervention may be required.");
@@ -412,7 +412,7 @@ internal class PersistentAgentInstaller : IPersistentAgentInstaller
                         continue;
                     }
 
-                    if (subkey.GetValue("DisplayName") is string dn && dn.Contains("DaldaTra Agent"))
+                    if (subkey.GetValue("DisplayName") is string dn && dn.Contains(PathHelpers.AgentRegistryDisplayName))
                     {
                         subkey.SetValue("DisplayVersion", version);
                         _logger.LogInformation("Agent display version set to {Version}.", version);
