@@ -72,7 +72,7 @@ public static class IHostApplicationBuilderExtensions
         var svc = appBuilder.Services;
         // When the Developer section is absent, devOptions is null and the real registrar and JSON
         // files are used.
-        var devOptions = appBuilder.Configuration.GetSection("Developer").Get<DeveloperOptions>();
+        var devOptions = appBuilder.Configuration.GetSection(DeveloperOptions.SectionKey).Get<DeveloperOptions>();
         if (devOptions?.UseMockDeviceRegistrar == true)
         {
             // Developer values are added as a later configuration source, so they take precedence
