@@ -156,15 +156,13 @@ public static class DeviceRegistrationHelper
 
     private static JsonSerializerSettings GetJsonSerializerSettings()
     {
-        var jsonSerializerSettings = new JsonSerializerSettings()
+        return new JsonSerializerSettings()
         {
             NullValueHandling = NullValueHandling.Include,
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             Formatting = Formatting.Indented,
             Converters = { new StringEnumConverter() }
         };
-
-        return jsonSerializerSettings;
     }
 
     /// <summary>
