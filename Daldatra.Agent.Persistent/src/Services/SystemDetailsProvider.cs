@@ -205,10 +205,10 @@ public class SystemDetailsProvider : ISystemDetailsProvider
             using var results = searcher.Get();
             foreach (var obj in results)
             {
-                var chassisTypesString = ((ManagementObject)obj)["ChassisTypes"];
+                var chassisTypes = ((ManagementObject)obj)["ChassisTypes"];
                 // ChassisTypes comes back as an array object; a JSON round trip turns it into a
                 // list of integers.
-                var chassisTypesList = JsonConvert.DeserializeObject<List<int>>(JsonConvert.SerializeObject(chassisTypesString)) ?? throw new JsonSerializationException("Failed to deserialize chassis types.");
+                var chassisTypesList = JsonConvert.DeserializeObject<List<int>>(JsonConvert.SerializeObject(chassisTypes)) ?? throw new JsonSerializationException("Failed to deserialize chassis types.");
                 // The device counts as portable if any of these chassis codes is present.
                 return chassisTypesList.Any(a => a is 8 or 9 or 10 or 11 or 14);
             }
