@@ -13,10 +13,6 @@ namespace Daldatra.Agent.Persistent.Services
     /// </summary>
     internal class RealtimeConnectionManager : BackgroundService
     {
-        /// <summary>
-        /// Connects once device registration exists, retrying with exponential backoff until one
-        /// connect succeeds or the service stops.
-        /// </summary>
         private readonly IAgentHubConnection _hubConnection;
         private readonly IDeviceRegistrar _deviceRegistrar;
         private readonly ISystemEnvironment _systemEnvironment;
@@ -41,6 +37,10 @@ namespace Daldatra.Agent.Persistent.Services
             _logger = logger;
         }
 
+        /// <summary>
+        /// Connects once device registration exists, retrying with exponential backoff until one
+        /// connect succeeds or the service stops.
+        /// </summary>
         protected override async Task ExecuteAsync(CancellationToken stoppingToken)
         {
             try
