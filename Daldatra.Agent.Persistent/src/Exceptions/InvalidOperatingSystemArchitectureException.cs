@@ -3,8 +3,7 @@ using System;
 namespace Daldatra.Agent.Persistent.Exceptions;
 
 /// <summary>
-/// Invalid processor architecture; every constructor forwards message and inner cause unchanged to
-/// Exception.
+/// Invalid operating system architecture.
 /// </summary>
 public class InvalidOperatingSystemArchitectureException : Exception
 {

@@ -3,7 +3,7 @@ using System;
 namespace Daldatra.Agent.Persistent.Exceptions;
 
 /// <summary>
-/// Invalid operating system name; the parameterless constructor keeps Exception's default message.
+/// Invalid operating system name.
 /// </summary>
 public class InvalidOperatingSystemNameException : Exception
 {

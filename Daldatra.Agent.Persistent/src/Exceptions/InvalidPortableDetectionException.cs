@@ -3,7 +3,7 @@ using System;
 namespace Daldatra.Agent.Persistent.Exceptions;
 
 /// <summary>
-/// Failed portable install detection; passing the causing exception as inner preserves it.
+/// Failed portable device detection.
 /// </summary>
 public class InvalidPortableDetectionException : Exception
 {

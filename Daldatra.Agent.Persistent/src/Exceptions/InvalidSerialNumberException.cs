@@ -3,7 +3,7 @@ using System;
 namespace Daldatra.Agent.Persistent.Exceptions;
 
 /// <summary>
-/// Invalid hardware serial number; alone among these four, marked with [Serializable].
+/// Invalid hardware serial number.
 /// </summary>
 [Serializable]
 public class InvalidSerialNumberException : Exception

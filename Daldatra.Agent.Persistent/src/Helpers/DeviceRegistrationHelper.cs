@@ -210,9 +210,6 @@ public static class DeviceRegistrationHelper
 
     public delegate void Log(string msg);
 
-    /// <summary>
-    /// Only these three levels exist, and their numbers do not increase with severity.
-    /// </summary>
     public enum LogLevel
     {
         #pragma warning disable IDE1006 // Naming Styles

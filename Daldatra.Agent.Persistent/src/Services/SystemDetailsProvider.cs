@@ -234,8 +234,6 @@ public class SystemDetailsProvider : ISystemDetailsProvider
         }
         catch (Exception ex)
         {
-            // This reuses the portable-detection exception type, so callers cannot tell the two
-            // failures apart by type.
             throw new InvalidPortableDetectionException("Failed to detect whether this device is a domain controller", ex);
         }
         throw new InvalidPortableDetectionException("Failed to detect whether this device is a domain controller");
